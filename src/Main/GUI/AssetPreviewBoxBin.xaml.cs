@@ -1,0 +1,194 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using ChartSellaVik.Data;
+
+namespace ChartSellaVik.GUI
+{
+    /// <summary>
+    /// Interaction logic for AssetPreviewBoxBin.xaml
+    /// </summary>
+    public partial class AssetPreviewBoxBin : UserControl
+    {
+        static int Expanded = 320;
+        static int Squashed = 1;
+
+        bool _isDown;
+        int index;
+        AssetPreviewBox s;
+        AssetPreviewBoxFiller sf = new AssetPreviewBoxFiller();
+        double mx;
+        double my;
+        Thickness oldMargin;
+
+        public AssetPreviewBoxBin()
+        {
+            InitializeComponent();
+            SearchBox.OnSearchComplete += (a, b) => { myPopup.IsOpen = false; };
+        }
+
+        public int Count { get { return Bin.Children.Count; } }
+
+        #region Reorder Assets
+
+        private void sp_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            if (e.LeftButton == MouseButtonState.Pressed && e.Source != Bin && e.Source is AssetPreviewBox)
+            {
+                this.s = (AssetPreviewBox) e.Source;
+
+                double Width = s.ActualWidth;
+                double Height = s.ActualHeight;
+
+                mx = e.GetPosition(s).X;
+                my = e.GetPosition(s).Y;
+                oldMargin = s.Margin;
+
+                index = Bin.Children.IndexOf(s);
+                Bin.Children.RemoveAt(index);
+                Bin.Children.Insert(index, sf);
+
+                s.Opacity = .5;
+                s.Width = Width;
+                s.Height = Height;
+                s.HorizontalAlignment = HorizontalAlignment.Left;
+                s.VerticalAlignment = VerticalAlignment.Top;
+                s.Margin = new Thickness(e.GetPosition(ControlGrid).X-mx, e.GetPosition(ControlGrid).Y-my, 0, 0);
+                ControlGrid.Children.Add(s);
+
+                _isDown = true;
+            }
+
+        }
+
+        private void sp_MouseMove(object sender, MouseEventArgs e)
+        {
+            if (_isDown)
+            {
+                if (e.LeftButton == MouseButtonState.Pressed)
+                {
+                    s.Margin = new Thickness(s.Margin.Left, e.GetPosition(ControlGrid).Y - my, 0, 0);
+
+                    foreach (UIElement a in Bin.Children)
+                    {
+                        Point pos = e.GetPosition(a);
+
+                        if (pos.X >= 0 && pos.X <= a.RenderSize.Width)
+                        {
+                            if (pos.Y >= 0 && pos.Y <= a.RenderSize.Height)
+                            {
+
+                                int index = Bin.Children.IndexOf(a);
+                                if (index == this.index) break;
+
+                                Bin.Children.Remove(sf);
+                                Bin.Children.Insert(index, sf);
+                                this.index = index;
+                                break;
+                            }
+                        }
+
+                    }
+                }
+                else
+                {
+                    Drop_ChartSellaVik();
+                }
+            }
+        }
+
+        private void Drop_ChartSellaVik()
+        {
+            if (_isDown)
+            {
+                Bin.Children.Remove(sf);
+                ControlGrid.Children.Remove(s);
+
+                s.ClearValue(MarginProperty);
+                s.ClearValue(HeightProperty);
+                s.ClearValue(WidthProperty);
+                s.ClearValue(HorizontalAlignmentProperty);
+                s.ClearValue(VerticalAlignmentProperty);
+
+                s.Margin = oldMargin;
+                s.Opacity = 1;
+
+                Bin.Children.Insert(index, s);
+
+                Program.AssetList.Remove(s.asset);
+                Program.AssetList.Insert(index, s.asset);
+
+                _isDown = false;
+            }
+        }
+
+        private void sp_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            Drop_ChartSellaVik();
+        }
+
+        private void Bin_MouseLeave(object sender, MouseEventArgs e)
+        {
+            Drop_ChartSellaVik();
+        }
+
+        #endregion //Reorder Assets
+
+        public void Add(AssetPreviewBox a)
+        {
+            Bin.Children.Add(a);
+        }
+
+        public void Remove(AssetPreviewBox a)
+        {
+            Bin.Children.Remove(a);
+        }
+
+        public AssetPreviewBox Find(Asset asset)
+        {
+            foreach (AssetPreviewBox a in Bin.Children)
+            {
+                if (a.asset == asset)
+                {
+                    return a;
+                }
+            }
+            return null;
+        }
+
+        public AssetPreviewBox Find(string Symbol)
+        {
+            foreach (AssetPreviewBox a in Bin.Children)
+            {
+                if (a.asset.Symbol == Symbol)
+                {
+                    return a;
+                }
+            }
+            return null;
+        }
+
+        #region Expansion Events
+
+        private void Label_MouseDown_1(object sender, MouseButtonEventArgs e)
+        {
+            this.Width = Expanded;
+            Expand.Visibility = System.Windows.Visibility.Collapsed;
+        }
+
+        private void Button_Click(object sender, RoutedEventArgs e)
+        {
+            this.Width = Squashed;
+            Expand.Visibility = System.Windows.Visibility.Visible;
+        }
+
+        #endregion //Expansion Events
+
+        private void Button_Click_1(object sender, RoutedEventArgs e)
+        {
+            this.myPopup.IsOpen = !this.myPopup.IsOpen;
+        }
+    }
+}

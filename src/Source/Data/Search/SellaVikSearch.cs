@@ -1,0 +1,75 @@
+using System;
+using System.Text;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using ChartSellaVik.Helper;
+
+namespace ChartSellaVik.Data.Search
+{
+	public class SellaVikSearch : Search
+	{			
+		#region Helper Methods
+
+		public static string EncodeTo64(string toEncode)
+		{
+			byte[] toEncodeAsBytes = System.Text.Encoding.ASCII.GetBytes(toEncode);
+			string returnValue = System.Convert.ToBase64String(toEncodeAsBytes);
+			return returnValue;
+		}
+
+		#endregion
+
+		protected override void SearchFunction(object sender, DoWorkEventArgs e)
+		{
+			BackgroundWorker bgw = sender as BackgroundWorker;
+			string url = "http://www.search-service.example/data/access/search.php?query={0}";
+			string b64 = EncodeTo64(lastQuery);
+			url = String.Format(url, b64);            
+
+			Debug.WriteLine("URL: " + url);
+			
+			if (bgw.CancellationPending)
+			{
+				e.Cancel = true;
+				return;
+			}
+							
+			WebReturn webReturn = new WebReturn();
+			webReturn = SellaVik.LoopGetStringFromServer(url);
+            
+			Debug.WriteLine("Server Response:\n" + webReturn.Return);
+			
+			if (bgw.CancellationPending)
+			{
+				e.Cancel = true;
+				return;
+			}
+						
+			if (webReturn.Status == WebStatus.ServerIsBlank)
+			{
+				Debug.WriteLine("The server didn't give anything....");
+				e.Result = new SearchResults() { Status = SearchStatus.ServerIsBlank };
+				return;
+			}
+			if (webReturn.Status == WebStatus.ServerCannotContactDatabase)
+			{
+				Debug.WriteLine("Server said it couldn't connect to database.");
+				e.Result = new SearchResults() { Status = SearchStatus.ServerIsBlank };
+				return;
+			}
+			
+			List<Asset> r = SellaVik.AssetsFromServerResponse(webReturn.Return);
+			
+            if (bgw.CancellationPending)
+			{
+				e.Cancel = true;
+				return;
+			}
+			
+			Debug.WriteLine("Retrieved: " + r.Count);
+			
+			e.Result = new SearchResults() { Assets = r, Status = SearchStatus.OK };
+		}
+	}
+}
