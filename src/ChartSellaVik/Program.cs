@@ -9,7 +9,6 @@ using ChartSellaVik.Helper;
 using ChartSellaVik.legal;
 using ChartSellaVik.Data.Indicator;
 using System.Diagnostics;
-using ChartSellaVik.GUI.Contributors;
 using Debug = ChartSellaVik.Helper.Debug;
 namespace ChartSellaVik
 {
@@ -62,7 +61,7 @@ namespace ChartSellaVik
             }
 
             //Look for previous registration whether it's legit
-            Registration.CheckRegistration();
+            legal.Registration.CheckRegistration();
 
             //Upgrade internet settings
             Internet.Setup();
@@ -101,7 +100,7 @@ namespace ChartSellaVik
         }
         public static void ShutDown()
         {
-            Updater.CancelUpdating();
+            Helper.Updater.CancelUpdating();
             ThreadManager.AbortAllThreads();
             SaveSession();
             Database.Shutdown();
@@ -315,7 +314,7 @@ namespace ChartSellaVik
             Internet.WebDownload wc = Internet.CreateWC();
             try
             {
-                string r = wc.DownloadString(children_url+"?key="+Registration.RegistrationKey+"&version="+Program.CurrentVersion());
+                string r = wc.DownloadString(children_url+"?key="+legal.Registration.RegistrationKey+"&version="+Program.CurrentVersion());
                 Debug.WriteLine("OK");
                 if (r != "")
                 {
@@ -359,7 +358,7 @@ namespace ChartSellaVik
             {
                 LoadCurrentQuotes();
                 GetChildren();
-                Updater.CheckForUpdate();
+                Helper.Updater.CheckForUpdate();
                 
             }
             catch (SellaVik.DownloadFailedException)

@@ -15,7 +15,7 @@ namespace ChartSellaVik.GUI
     using ChartSellaVik;
     using ChartSellaVik.Data;
     using ChartSellaVik.Helper;
-    using ChartSellaVik.Helper.Debug;
+    using static ChartSellaVik.Helper.Debug;
     using ChartSellaVik.legal;
     using ChartSellaVik.Properties;
     using ChartSellaVik.Viz;

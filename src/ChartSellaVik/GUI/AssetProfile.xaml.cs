@@ -3,8 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using ChartSellaVik.Helper;
 using ChartSellaVik.Data;
-using ChartSellaVik.GUI.Window;
-using ChartSellaVik.Data.SellaVik;
+using static ChartSellaVik.Data.SellaVik;
 
 namespace ChartSellaVik.GUI
 {

@@ -42,7 +42,7 @@ namespace ChartSellaVik.Helper
         }
         public static void DeleteAbortedThreads()
         {
-            threads.RemoveAll(t => t.ThreadState == ThreadState.Aborted);
+            threads.RemoveAll(t => t.ThreadState == System.Threading.ThreadState.Aborted);
         }
         public static void Dispatch(System.Windows.Threading.DispatcherObject baseObject, NoParam task)
         {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ChartSellaVik.Data.IndicatorInfo;
 using ChartSellaVik.Viz;
+using Line = ChartSellaVik.Data.IndicatorInfo.Line;
 namespace ChartSellaVik.Data.Indicator
 {
     public class OBV : Indicator

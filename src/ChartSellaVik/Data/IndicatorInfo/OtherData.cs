@@ -35,7 +35,7 @@ namespace ChartSellaVik.Data.IndicatorInfo
         private string _value = "";
     }
 
-    public class Param
+    public class NumParam
     {
         public string Name { get; set; }
         public double Value { get; set; }
@@ -43,7 +43,17 @@ namespace ChartSellaVik.Data.IndicatorInfo
         public double Max { get; set; }
         public double Increment { get; set; }
         public Type Type { get; set; }
+        public bool Editable { get; set; } = true;
     }
+
+    public class BoolParam
+    {
+        public string Name { get; set; }
+        public bool Value { get; set; }
+        public bool Editable { get; set; } = true;
+    }
+
+    public enum LineType { Line, Dots, Bar }
 
     public class Area
     {

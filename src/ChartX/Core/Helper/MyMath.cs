@@ -3,7 +3,7 @@ using System.Windows;
 
 namespace ChartSellaVik.Helper
 {
-    public class MyMath
+    public static class MyMath
     {
 		public static double Cap(double value, double min, double max)
 		{			
@@ -15,7 +15,7 @@ namespace ChartSellaVik.Helper
             return DateTime.FromOADate(Math.Max(a.ToOADate(), b.ToOADate()));
         }
 		
-		public static bool IsFinite(double x)
+		public static bool IsFinite(this double x)
 		{
 			return !double.IsInfinity(x) && !double.IsNaN(x);
 		}

@@ -10,6 +10,8 @@ namespace ChartSellaVik.Data.Indicator
 
         public IndicatorInfo.IndInfo Info;
 
+        protected OHLC OHLC { get { return Asset.OHLC; } }
+
         #region Processing
 
         public virtual void Load(Asset _asset)

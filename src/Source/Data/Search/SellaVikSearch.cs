@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Diagnostics;
 using ChartSellaVik.Helper;
 
 namespace ChartSellaVik.Data.Search

@@ -4,6 +4,7 @@ using System.Linq;
 using ChartSellaVik.Data.IndicatorInfo;
 using ChartSellaVik.Data;
 using ChartSellaVik.Viz;
+using Line = ChartSellaVik.Data.IndicatorInfo.Line;
 
 namespace ChartSellaVik.Data.Indicator
 {

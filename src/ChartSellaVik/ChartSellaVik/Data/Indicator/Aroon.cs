@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using ChartSellaVik.Data.IndicatorInfo;
 using ChartSellaVik.Data;
 using ChartSellaVik.Viz;
+using Line = ChartSellaVik.Data.IndicatorInfo.Line;
 
 namespace ChartSellaVik.Data.Indicator
 {

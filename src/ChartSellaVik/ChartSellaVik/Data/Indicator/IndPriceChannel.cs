@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using ChartSellaVik.Data.IndicatorInfo;
 using ChartSellaVik.Viz;
+using AreaSingleColor = ChartSellaVik.Data.IndicatorInfo.AreaSingleColor;
+using Line = ChartSellaVik.Data.IndicatorInfo.Line;
 namespace ChartSellaVik.Data.Indicator
 {
     public class PriceChannel : Indicator

@@ -1,5 +1,6 @@
 using ChartSellaVik.Data.IndicatorInfo;
 using ChartSellaVik.Viz;
+using Line = ChartSellaVik.Data.IndicatorInfo.Line;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,5 @@
 using ChartSellaVik.Helper;
+using ChartSellaVik.Viz;
 using System;
 using System.Collections.Generic;
 using System.Linq;

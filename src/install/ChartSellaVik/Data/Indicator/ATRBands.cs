@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ChartSellaVik.Data.IndicatorInfo;
 using ChartSellaVik.Viz;
+using AreaSingleColor = ChartSellaVik.Data.IndicatorInfo.AreaSingleColor;
 using System.Windows.Media;
 using System.Windows;
 

@@ -1,0 +1,4 @@
+namespace ChartSellaVik.Data
+{
+    public enum Periods { Daily, Weekly }
+}

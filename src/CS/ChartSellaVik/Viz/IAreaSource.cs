@@ -1,0 +1,10 @@
+namespace ChartSellaVik.Viz
+{
+    public interface IAreaSource
+    {
+        int Count();
+        double X(int index);
+        double High(int index);
+        double Low(int index);
+    }
+}
