@@ -22,9 +22,9 @@ namespace ChartSellaVik.Data
         public static string splits_url = server_url + "splits.php?after={0}";
         public static string quotes_url = server_url + "quotes.php?ids={0}";
         public static string prices_url = server_url + "prices.php?id={0}";
-        public static string DatabaseError = "DATABASE ERROR";
-        public static int Tries = 3;
-        public static int RetryWait = 300;
+        const string DatabaseError = "DATABASE ERROR";
+        const int Tries = 3;
+        const int RetryWait = 300;
 
         static Dictionary<string, DateTime> lastUpdate = new Dictionary<string, DateTime>();
         #endregion
@@ -62,7 +62,7 @@ namespace ChartSellaVik.Data
         {
             public DownloadFailedException(string message) : base(message)
             {
-                Helper.Debug.WriteLine(message);
+                Debug.WriteLine(message);
             }
         }
         #endregion

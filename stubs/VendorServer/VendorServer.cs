@@ -148,7 +148,7 @@ namespace ChartSellaVik.Stubs
                     case DataServer + "splits.php":
                         return Splits(Get(q, "after"));
                     case Vendor + "cchildren.php":
-                        return File.ReadAllText(DataFile("children.txt")).Trim();
+                        return Lines("children.txt")[0];
                     case Vendor + "register.php":
                         // no key is ever valid, so there's never a registration to release either
                         return Get(q, "release") == "1" ? "ERROR" : "INVALID";
@@ -171,9 +171,10 @@ namespace ChartSellaVik.Stubs
             return q.TryGetValue(name, out value) ? value : "";
         }
 
-        string DataFile(string name)
+        /// <summary>A data file's lines, but for blank ones and the "#" lines that say what it holds.</summary>
+        string[] Lines(string name)
         {
-            return Path.Combine(dataPath, name);
+            return File.ReadAllLines(Path.Combine(dataPath, name)).Where(l => l != "" && !l.StartsWith("#")).ToArray();
         }
 
         static string Rows(IEnumerable<string> rows)
@@ -185,13 +186,13 @@ namespace ChartSellaVik.Stubs
         /// <summary>assets.txt rows: ID|Symbol|Exchange|Name|Sector|Industry|PE|EPS|DivYield|Shares|DPS|PEG|PTS|PTB</summary>
         List<string[]> Assets()
         {
-            return File.ReadAllLines(DataFile("assets.txt")).Where(l => l != "").Select(l => l.Split('|')).ToList();
+            return Lines("assets.txt").Select(l => l.Split('|')).ToList();
         }
 
         /// <summary>prices/ID.txt rows: Date|Open|High|Low|Close|Volume, oldest first, as traded (splits not applied)</summary>
         string[] PriceRows(string id)
         {
-            return File.ReadAllLines(DataFile(Path.Combine("prices", int.Parse(id) + ".txt"))).Where(l => l != "").ToArray();
+            return Lines(Path.Combine("prices", int.Parse(id) + ".txt"));
         }
 
         /// <summary>ID|Symbol|Exchange|Name|Sector|Industry|LastPrice|PreviousClose|Date|PE|EPS|DivYield|Shares|DPS|PEG|PTS|PTB</summary>
@@ -256,8 +257,7 @@ namespace ChartSellaVik.Stubs
         /// <summary>splits.txt rows: Exchange|Symbol|Date|Ratio ("2-1": two shares for one), those after a date.</summary>
         string Splits(string after)
         {
-            return Rows(File.ReadAllLines(DataFile("splits.txt"))
-                .Where(l => l != "" && string.CompareOrdinal(l.Split('|')[2], after) > 0));
+            return Rows(Lines("splits.txt").Where(l => string.CompareOrdinal(l.Split('|')[2], after) > 0));
         }
         #endregion
     }

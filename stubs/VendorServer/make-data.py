@@ -27,11 +27,14 @@ while len(dates) < days:
     d -= datetime.timedelta(days=1)
 dates.reverse()
 
+head = "# Data of the vendor-server stand-in (stubs/VendorServer), made by make-data.py: %s\n"
 with open("assets.txt", "w") as f:
+    f.write(head % "the assets, ID|Symbol|Exchange|Name|Sector|Industry|PE|EPS|DivYield|Shares|DPS|PEG|PTS|PTB")
     for row, price in assets:
         f.write(row + "\n")
         ident, symbol = row.split("|")[0:2]
         with open("prices/%s.txt" % ident, "w") as p:
+            p.write(head % ("daily prices of %s, Date|Open|High|Low|Close|Volume as traded" % symbol))
             close = price
             for day in dates:
                 o = close * (1 + (rnd() - 0.5) * 0.02)
@@ -43,8 +46,10 @@ with open("assets.txt", "w") as f:
                 p.write("%s|%.2f|%.2f|%.2f|%.2f|%d\n" % (day.isoformat(), o * k, h * k, l * k, close * k, v))
 
 with open("splits.txt", "w") as f:
+    f.write(head % "splits, Exchange|Symbol|Date|Ratio (2-1: two shares for one)")
     for symbol, (exchange, day, k) in splits.items():
         f.write("%s|%s|%s|%d-1\n" % (exchange, symbol, day.isoformat(), k))
 
 with open("children.txt", "w") as f:
+    f.write(head % "the children-saved count")
     f.write("48213\n")
