@@ -1,0 +1,77 @@
+using System;
+using System.IO;
+using ChartSellaVik.Data;
+using Xunit;
+
+namespace ChartSellaVik.Tests
+{
+    public class ProgramTests
+    {
+        static string WriteCsv(string name, string text)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "SellaVikCsv" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string file = Path.Combine(dir, name);
+            File.WriteAllText(file, text);
+            return file;
+        }
+
+        [Fact]
+        public void CsvFileOpensAsAnAssetWithoutLiveUpdates()
+        {
+            string file = WriteCsv("ACMECORP.csv",
+                "Date,Open,High,Low,Close,Volume\n" +
+                "2024-01-05,10,12,9,11,100\n" +
+                "2024-01-06,11,13,10,12,100\n" +   // a Saturday: left out
+                "2024-01-08,11,14,10,13,200\n" +
+                "2024-01-09,x,15,11,y,300\n");     // no close: left out
+
+            Asset asset = Program.AssetFromCSV(file);
+
+            Assert.Equal(2, asset.OHLC.Count);
+            Assert.Equal(13, asset.LastPrice);
+            Assert.Equal("ACMECORP", asset.Name);
+            Assert.Equal("ACMECO", asset.Symbol);
+            Assert.False(asset.DoLiveUpdates);
+            Assert.Equal(14, asset.OHLC.High(1));
+        }
+
+        [Fact]
+        public void CsvFileWithoutPricesIsRefused()
+        {
+            string file = WriteCsv("empty.csv", "Name,Value\nA,1\n");
+
+            Assert.Throws<Exception>(() => Program.AssetFromCSV(file));
+        }
+
+        [Fact]
+        public void WeeklyPeriodJoinsEachWeekAndDailyRestoresTheDays()
+        {
+            OHLC ohlc = new OHLC();
+            DateTime monday = new DateTime(2024, 1, 8);
+            double[] closes = { 10, 11, 9, 12, 13, 14, 15 };
+            for (int i = 0; i < closes.Length; i++)
+            {
+                DateTime day = monday.AddDays(i < 5 ? i : i + 2);
+                ohlc.Add(closes[i], closes[i] - 1, closes[i] + 1, closes[i] - 2, 100, day);
+            }
+
+            ohlc.ChangePeriod(Periods.Weekly);
+
+            Assert.Equal(2, ohlc.Count);
+            Assert.Equal(monday, ohlc.Time(0));
+            Assert.Equal(9, ohlc.Open(0));
+            Assert.Equal(13, ohlc.Close(0));
+            Assert.Equal(14, ohlc.High(0));
+            Assert.Equal(7, ohlc.Low(0));
+            Assert.Equal(500, ohlc.Volumn(0));
+            Assert.Equal(monday.AddDays(7), ohlc.Time(1));
+            Assert.Equal(monday.AddDays(14), ohlc.Increment(monday, 2));
+
+            ohlc.ChangePeriod(Periods.Daily);
+
+            Assert.Equal(7, ohlc.Count);
+            Assert.Equal(monday.AddDays(2), ohlc.Increment(monday, 2));
+        }
+    }
+}
