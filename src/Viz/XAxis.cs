@@ -19,6 +19,8 @@ namespace ChartSellaVik.Viz
                     parentchart.MouseLeave -= MouseLeave;
                 }
                 parentchart = value;
+                parentchart.MouseMove += MouseMove;
+                parentchart.MouseLeave += MouseLeave;
             }
         }
 
