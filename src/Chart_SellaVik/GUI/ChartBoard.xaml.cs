@@ -15,6 +15,7 @@ using ChartSellaVik.Data;
 using ChartSellaVik.Data.Indicator;
 using System.Threading;
 using ChartSellaVik.Helper;
+using Indicator = ChartSellaVik.GUI.ChartElements.Indicator;
 
 namespace ChartSellaVik.GUI
 {
@@ -845,13 +846,13 @@ namespace ChartSellaVik.GUI
         private void Button_Click_3(object sender, RoutedEventArgs e)
         {
             Cursor = Cursors.UpArrow;
-            StartNewFigure(new TrendLine());
+            StartNewFigure(new ChartElements.TrendLine());
         }
 
         private void Button_Click_4(object sender, RoutedEventArgs e)
         {
             Cursor = Cursors.UpArrow;
-            StartNewFigure(new FibLines());
+            StartNewFigure(new ChartElements.FibLines());
         }
 
         private void Button_Click_5(object sender, RoutedEventArgs e)
@@ -1172,7 +1173,7 @@ namespace ChartSellaVik.GUI
 
         private void Button_Click_13(object sender, RoutedEventArgs e)
         {
-            NewElementToChart(typeof(SwingForecaster), true);
+            NewElementToChart(typeof(ChartElements.SwingForecaster), true);
         }
 
         private void Button_Click_16(object sender, RoutedEventArgs e)

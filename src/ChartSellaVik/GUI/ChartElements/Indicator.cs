@@ -61,9 +61,9 @@ namespace ChartSellaVik.GUI.ChartElements
                     lineobject.FillToZero = line.OscillateAroundZero;
                     switch (line.Type)
                     {
-						case IndicatorInfo.LineType.Line: lineobject.Style = Line.Styles.Line; break;
-						case IndicatorInfo.LineType.Dots: lineobject.Style = Line.Styles.Dots; break;
-						case IndicatorInfo.LineType.Bar: lineobject.Style = Line.Styles.Bars; break;
+						case Data.IndicatorInfo.LineType.Line: lineobject.Style = Line.Styles.Line; break;
+						case Data.IndicatorInfo.LineType.Dots: lineobject.Style = Line.Styles.Dots; break;
+						case Data.IndicatorInfo.LineType.Bar: lineobject.Style = Line.Styles.Bars; break;
 						default: lineobject.Style = Line.Styles.Line; break;
                     }
 					

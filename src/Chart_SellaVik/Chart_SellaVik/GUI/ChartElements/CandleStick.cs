@@ -78,7 +78,7 @@ namespace ChartSellaVik.GUI.ChartElements
 
         List<System.Windows.UIElement> LineStuff = new List<System.Windows.UIElement>();
         List<System.Windows.UIElement> CandleStuff = new List<System.Windows.UIElement>();
-        public System.Windows.Controls.Menu GetContextMenu()
+        public Menu GetContextMenu()
         {
             if (IsLine)
             {

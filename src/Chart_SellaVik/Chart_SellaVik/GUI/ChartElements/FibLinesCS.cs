@@ -1,7 +1,6 @@
 using ChartSellaVik.Data;
 using ChartSellaVik.Viz;
 using System;
-using ChartSellaVik.GUI.Elements;
 
 namespace ChartSellaVik.GUI.ChartElements
 {
