@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
@@ -7,7 +8,7 @@ namespace ChartSellaVik.Viz
 {
     /// <summary>
     /// A chart element made of chart elements (an indicator's lines, areas and candlesticks).
-    /// The parts are its visual children: they draw themselves and find their resources through it.
+    /// The parts are its children: they draw themselves and find their resources through it.
     /// </summary>
     public class ChartElementGroup : ChartElement
     {
@@ -61,6 +62,11 @@ namespace ChartSellaVik.Viz
             get { return elements.Count; }
         }
 
+        protected override IEnumerator LogicalChildren
+        {
+            get { return elements.GetEnumerator(); }
+        }
+
         #endregion
 
         #region parts
@@ -76,10 +82,12 @@ namespace ChartSellaVik.Viz
         public void Insert(int index, ChartElement ce)
         {
             elements.Insert(index, ce);
+            AddLogicalChild(ce);
             AddVisualChild(ce);
             if (ParentChart != null)
                 ce.SetParentChart(ParentChart);
             InvalidateMeasure();
+            InvalidateVisual();
         }
 
         protected override Visual GetVisualChild(int index)
