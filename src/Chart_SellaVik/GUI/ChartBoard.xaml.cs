@@ -817,14 +817,14 @@ namespace ChartSellaVik.GUI
         private void Button_Click(object sender, RoutedEventArgs e)
         {
             Cursor = HLineCur;
-            HLine hline = new HLine();
+            HLine hline = new HorizontalLine();
             StartNewFigure(hline);
         }
 
         private void Button_Click_1(object sender, RoutedEventArgs e)
         {
             Cursor = VLineCur;
-            VLine vline = new VLine();
+            VLine vline = new VerticalLine();
             StartNewFigure(vline);
         }
 
