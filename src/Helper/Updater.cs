@@ -74,7 +74,13 @@ namespace ChartSellaVik.Helper
         public static void CancelUpdating()
         {
             if (updating)
-                ApplicationDeployment.CurrentDeployment.UpdateAsyncCancel();
+                CancelDeploymentUpdate();
+        }
+
+        // apart from CancelUpdating, so that shutting down never loads ClickOnce when no update runs
+        static void CancelDeploymentUpdate()
+        {
+            ApplicationDeployment.CurrentDeployment.UpdateAsyncCancel();
         }
 
         #endregion // Methods

@@ -1,10 +1,12 @@
 using System;
 using System.IO;
+using System.Reflection;
 using ChartSellaVik.Data;
 using Xunit;
 
 namespace ChartSellaVik.Tests
 {
+    [Collection("Database")]
     public class ProgramTests
     {
         static string WriteCsv(string name, string text)
@@ -72,6 +74,41 @@ namespace ChartSellaVik.Tests
 
             Assert.Equal(7, ohlc.Count);
             Assert.Equal(monday.AddDays(2), ohlc.Increment(monday, 2));
+        }
+    
+        [Fact]
+        public void WatchListSavedAtShutDownIsRestoredAtTheNextStart()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "SellaVikSession" + Guid.NewGuid().ToString("N")) + "/";
+            Directory.CreateDirectory(folder);
+            Program.AppFilePath = folder;
+            // Program.StartUp names the session file so, from the settings' session name
+            typeof(Program).GetField("sessionFile", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, folder + "s1_session.dat");
+            Database.StartUp();
+            PriceStorage.StartUp();
+            foreach (int id in new[] { 12, 5 })
+            {
+                Asset asset = new Asset { ID = id, Symbol = "S" + id, Exchange = "NYSE", Name = "N" + id, Sector = "", Industry = "", LastPrice = 1, PreviousClose = 1 };
+                PriceStorage.UpdateQuote(asset);
+                Program.AssetList.Add(asset);
+            }
+            try
+            {
+                Program.ShutDown();
+                Program.AssetList.Clear();
+
+                Database.StartUp();
+                Program.LoadLastSession();
+
+                Assert.Equal(new[] { "S12", "S5" }, Program.AssetList.ConvertAll(a => a.Symbol));
+                Assert.Equal("N5", Program.AssetList[1].Name);
+            }
+            finally
+            {
+                Program.AssetList.Clear();
+                Database.Shutdown();
+                Directory.Delete(folder, true);
+            }
         }
     }
 }
