@@ -22,7 +22,7 @@ namespace ChartSellaVik.GUI
             Description.Text = string.Format(description, Program.DisplayName);
             VersionLabel.Content = "Version: " + Program.CurrentVersion();
             TotalChildren.Content = "";
-            if (Registration.IsRegistered)
+            if (legal.Registration.IsRegistered)
                 BuyNowBorder.Visibility = System.Windows.Visibility.Hidden;
             TotalChildren.SetBinding(ContentControl.ContentProperty, new Binding("children_count") { Source = (Properties.Settings.Default) });
             TotalChildren.ContentStringFormat = "{0:#,0} Children Saved!";
