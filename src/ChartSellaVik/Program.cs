@@ -250,7 +250,7 @@ namespace ChartSellaVik
             {
                 if (asset.ID == a.ID)
                 {
-                    return asset;
+                    return a;
                 }
             }
             return null;

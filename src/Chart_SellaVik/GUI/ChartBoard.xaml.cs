@@ -146,6 +146,8 @@ namespace ChartSellaVik.GUI
                     BindLoadingBar();
 
                     CandleStick element = new CandleStick(asset);
+                    element.SetResourceReference(Candlestick.UpFillProperty, "UpCandleColor");
+                    element.SetResourceReference(Candlestick.DownFillProperty, "DownCandleColor");
                     AssetTag.Main = element;
                     AddNewElement(element, false);
                     

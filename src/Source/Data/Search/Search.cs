@@ -64,10 +64,10 @@ namespace ChartSellaVik.Data.Search
 		
 		private void WorkCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
-			if (e.Cancelled || e.Error != null || e.Result == null)
+			if (e.Cancelled)
 				return;
 				
-			SearchResults results = e.Result as SearchResults;
+			SearchResults results = e.Error == null ? e.Result as SearchResults : null;
 			
 			if (results != null)
 				OnSearchComplete(results.Status, results.Assets);
