@@ -1,4 +1,5 @@
-using System.ComponentModel;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using ChartSellaVik.Data;
 using ChartSellaVik.Data.Search;
@@ -6,26 +7,12 @@ using Xunit;
 
 namespace ChartSellaVik.Tests
 {
-    [CollectionDefinition("Window", DisableParallelization = true)]
-    public class WindowCollection
-    {
-    }
-
-    // Program.AssetList is shared: these run alone.
-    [Collection("Window")]
+    // Program.AssetList and the program's proxy are shared with the server's tests
+    [Collection("Database")]
     public class WindowTests
     {
-        // a search whose download fails, as SellaVikSearch's does when the server can't be reached
-        private class OfflineSearch : Search
-        {
-            protected override void SearchFunction(object sender, DoWorkEventArgs e)
-            {
-                throw new SellaVik.DownloadFailedException("offline");
-            }
-        }
-
         [Fact]
-        public void SearchResult_AlreadyInWatchList_GivesTheListedAsset()
+        public void SearchResultAlreadyInTheWatchListGivesTheListedAsset()
         {
             Asset listed = new Asset() { ID = 424242 };
             Program.AssetList.Add(listed);
@@ -41,17 +28,30 @@ namespace ChartSellaVik.Tests
         }
 
         [Fact]
-        public void Search_DownloadFailed_ReportsDownloadError()
+        public void SearchWithTheServerUnreachableSaysSo()
         {
-            Search search = new OfflineSearch();
-            Search.SearchStatus status = Search.SearchStatus.OK;
-            ManualResetEvent done = new ManualResetEvent(false);
-            search.OnSearchComplete += (s, assets) => { status = s; done.Set(); };
+            TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
+            closed.Start();
+            int port = ((IPEndPoint)closed.LocalEndpoint).Port;
+            closed.Stop();
 
-            search.StartSearch("IBM");
+            IWebProxy proxy = WebRequest.DefaultWebProxy;
+            WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", port);
+            try
+            {
+                Search.SearchStatus status = Search.SearchStatus.OK;
+                ManualResetEvent done = new ManualResetEvent(false);
+                SellaVikSearch search = new SellaVikSearch();
+                search.OnSearchComplete += (s, assets) => { status = s; done.Set(); };
+                search.StartSearch("ACME");
 
-            Assert.True(done.WaitOne(10000));
-            Assert.Equal(Search.SearchStatus.DownloadError, status);
+                Assert.True(done.WaitOne(20000), "the search never completed");
+                Assert.Equal(Search.SearchStatus.DownloadError, status);
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = proxy;
+            }
         }
     }
 }
