@@ -179,6 +179,16 @@ namespace ChartSellaVik.Tests
         }
 
         [Fact]
+        public void ChildrenCountIsFetchedAndKept()
+        {
+            Properties.Settings.Default.children_count = 0;
+
+            Program.GetChildren();
+
+            Assert.Equal(48213, Properties.Settings.Default.children_count);
+        }
+
+        [Fact]
         public void UnreachableServerFailsTheDownload()
         {
             Asset asset = new Asset() { ID = 4, Symbol = "NEW", Exchange = "NYSE" };
