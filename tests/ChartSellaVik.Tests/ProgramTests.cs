@@ -77,6 +77,22 @@ namespace ChartSellaVik.Tests
         }
     
         [Fact]
+        public void SearchResultAlreadyInTheWatchListGivesTheListedAsset()
+        {
+            Asset listed = new Asset() { ID = 424242 };
+            Program.AssetList.Add(listed);
+            try
+            {
+                Assert.Same(listed, Program.AlreadyGot(new Asset() { ID = 424242 }));
+                Assert.Null(Program.AlreadyGot(new Asset() { ID = 424243 }));
+            }
+            finally
+            {
+                Program.AssetList.Remove(listed);
+            }
+        }
+
+        [Fact]
         public void WatchListSavedAtShutDownIsRestoredAtTheNextStart()
         {
             string folder = Path.Combine(Path.GetTempPath(), "SellaVikSession" + Guid.NewGuid().ToString("N")) + "/";

@@ -189,6 +189,12 @@ namespace ChartSellaVik.Tests
         }
 
         [Fact]
+        public void SearchWithTheServerUnreachableSaysSo()
+        {
+            Through(ClosedPort(), () => Assert.Equal(Search.SearchStatus.DownloadError, RunSearch("ACME").Item1));
+        }
+
+        [Fact]
         public void UnreachableServerFailsTheDownload()
         {
             Asset asset = new Asset() { ID = 4, Symbol = "NEW", Exchange = "NYSE" };
