@@ -1,10 +1,10 @@
 // Stands in for SqlCeCommand, SqlCeParameter, SqlCeParameterCollection and ResultSetOptions of
 // Microsoft SQL Server Compact (System.Data.SqlServerCe): the command runs on SQLite through
-// Mono.Data.Sqlite, after turning what SQLite does not take of SQL Server Compact's dialect into SQLite's.
+// Microsoft.Data.Sqlite, after turning what SQLite does not take of SQL Server Compact's dialect into SQLite's.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Mono.Data.Sqlite;
+using Microsoft.Data.Sqlite;
 
 namespace System.Data.SqlServerCe
 {
@@ -18,10 +18,10 @@ namespace System.Data.SqlServerCe
     {
         public object Value { get; set; }
 
-        // a '?' marker takes the unnamed parameters in order
-        internal SqliteParameter ToSqlite()
+        // the i-th '?' marker, named @p{i} by Translate, takes the i-th parameter
+        internal SqliteParameter ToSqlite(int i)
         {
-            return new SqliteParameter { Value = Value is DateTime ? ((DateTime)Value).Ticks : Value };
+            return new SqliteParameter("@p" + i, Value is DateTime ? ((DateTime)Value).Ticks : Value);
         }
     }
 
@@ -84,11 +84,13 @@ namespace System.Data.SqlServerCe
         void Bind()
         {
             sqlite.Parameters.Clear();
-            foreach (SqlCeParameter p in Parameters.list)
+            for (int i = 0; i < Parameters.list.Count; i++)
             {
-                sqlite.Parameters.Add(p.ToSqlite());
+                sqlite.Parameters.Add(Parameters.list[i].ToSqlite(i));
             }
         }
+
+        static readonly Regex quotedOrMarker = new Regex(@"'(?:[^']|'')*'|\?");
 
         static readonly Regex createTable = new Regex(@"^(\s*create\s+table\s+(?:\[(?:[^\]]|\]\])*\]|[^\s(]+)\s*\()(.*)\)(\s*;?\s*)$",
             RegexOptions.IgnoreCase | RegexOptions.Singleline);
@@ -97,6 +99,10 @@ namespace System.Data.SqlServerCe
         {
             // SQL Server Compact's catalogue view of the tables
             sql = sql.Replace("INFORMATION_SCHEMA.TABLES", "(SELECT name AS TABLE_NAME FROM sqlite_master WHERE type = 'table')");
+
+            // Microsoft.Data.Sqlite binds by name only: the '?' markers outside 'quoted' text become @p0, @p1, ...
+            int marker = 0;
+            sql = quotedOrMarker.Replace(sql, q => q.Value == "?" ? "@p" + marker++ : q.Value);
 
             // SQL Server Compact takes a table constraint between column definitions, SQLite only after them
             Match m = createTable.Match(sql);

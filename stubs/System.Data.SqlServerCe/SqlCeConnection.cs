@@ -1,7 +1,7 @@
 // Stands in for SqlCeConnection and SqlCeEngine of Microsoft SQL Server Compact (System.Data.SqlServerCe):
-// the data file is an SQLite database, opened through Mono.Data.Sqlite.
+// the data file is an SQLite database, opened through Microsoft.Data.Sqlite.
 using System.Data.Common;
-using Mono.Data.Sqlite;
+using Microsoft.Data.Sqlite;
 
 namespace System.Data.SqlServerCe
 {
@@ -11,8 +11,8 @@ namespace System.Data.SqlServerCe
 
         public SqlCeConnection(string connectionString)
         {
-            // datetime kept as ticks: exact, and it sorts and compares as a number
-            sqlite = new SqliteConnection(connectionString + ";DateTimeFormat=Ticks");
+            // unpooled, so that the data file is let go when the connection closes
+            sqlite = new SqliteConnection(connectionString + ";Pooling=False");
         }
 
         public ConnectionState State
@@ -40,9 +40,13 @@ namespace System.Data.SqlServerCe
             file = (string)new DbConnectionStringBuilder { ConnectionString = connectionString }["Data Source"];
         }
 
+        // opening a connection creates the data file
         public void CreateDatabase()
         {
-            SqliteConnection.CreateFile(file);
+            using (SqliteConnection c = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = file, Pooling = false }.ToString()))
+            {
+                c.Open();
+            }
         }
     }
 }

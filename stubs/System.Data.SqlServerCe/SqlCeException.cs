@@ -1,7 +1,8 @@
 // Stands in for SqlCeException of Microsoft SQL Server Compact (System.Data.SqlServerCe): an error of
-// SQLite (Mono.Data.Sqlite), told in SQL Server Compact's words where its callers read them.
+// SQLite (Microsoft.Data.Sqlite), told in SQL Server Compact's words where its callers read them.
 using System.Data.Common;
-using Mono.Data.Sqlite;
+using Microsoft.Data.Sqlite;
+using SQLitePCL;
 
 namespace System.Data.SqlServerCe
 {
@@ -14,7 +15,7 @@ namespace System.Data.SqlServerCe
 
         static string Describe(SqliteException e)
         {
-            if (e.ErrorCode == SQLiteErrorCode.Constraint && e.Message.Contains("UNIQUE"))
+            if (e.SqliteErrorCode == raw.SQLITE_CONSTRAINT && e.Message.Contains("UNIQUE"))
                 return "A duplicate value cannot be inserted into a unique index. [ " + e.Message + " ]";
             return e.Message;
         }

@@ -1,8 +1,8 @@
 // Stands in for SqlCeResultSet of Microsoft SQL Server Compact (System.Data.SqlServerCe): a scrollable
-// result, its rows read from SQLite (Mono.Data.Sqlite) when the command runs.
+// result, its rows read from SQLite (Microsoft.Data.Sqlite) when the command runs.
 using System.Collections.Generic;
 using System.Globalization;
-using Mono.Data.Sqlite;
+using Microsoft.Data.Sqlite;
 
 namespace System.Data.SqlServerCe
 {
@@ -71,11 +71,10 @@ namespace System.Data.SqlServerCe
             return (string)Value(i);
         }
 
-        // a datetime column gives a DateTime; an expression over one (max(Date)) gives its ticks
+        // a datetime is stored as its ticks (SqlCeParameter)
         public DateTime GetDateTime(int i)
         {
-            object v = Value(i);
-            return v is DateTime ? (DateTime)v : new DateTime(Convert.ToInt64(v, CultureInfo.InvariantCulture));
+            return new DateTime(Convert.ToInt64(Value(i), CultureInfo.InvariantCulture));
         }
 
         public double GetDouble(int i)
