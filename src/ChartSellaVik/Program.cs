@@ -280,6 +280,8 @@ namespace ChartSellaVik
             a.OHLC = ohlc;
             a.LastPrice = ohlc.Close(ohlc.Count - 1);
             a.Exchange = "";
+            a.Sector = "";
+            a.Industry = "";
             FileInfo f = new FileInfo(file);
             string n = f.Name.Replace(".csv", "");
             

@@ -195,7 +195,8 @@ namespace ChartSellaVik.GUI
         private void MenuItem_Checked(object sender, RoutedEventArgs e)
         {
             HideWeekend.Hide = ((MenuItem)sender).IsChecked;
-            this.AssetProfile.ChartBoard.IntervalView(ChartBoard.TimeInterval.Year1);
+            if (this.AssetProfile.ChartBoard.Asset != null)
+                this.AssetProfile.ChartBoard.IntervalView(ChartBoard.TimeInterval.Year1);
         }
 
         private void MinMaxWindow()

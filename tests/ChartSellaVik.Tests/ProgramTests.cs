@@ -36,6 +36,8 @@ namespace ChartSellaVik.Tests
             Assert.Equal("ACMECO", asset.Symbol);
             Assert.False(asset.DoLiveUpdates);
             Assert.Equal(14, asset.OHLC.High(1));
+            Assert.Equal("", asset.Sector);   // the asset tab reads them: no fundamentals, not null
+            Assert.Equal("", asset.Industry);
         }
 
         [Fact]

@@ -56,6 +56,7 @@ namespace ChartSellaVik.GUI
                 s.HorizontalAlignment = HorizontalAlignment.Left;
                 s.VerticalAlignment = VerticalAlignment.Top;
                 s.Margin = new Thickness(e.GetPosition(ControlGrid).X-mx, e.GetPosition(ControlGrid).Y-my, 0, 0);
+                Grid.SetRowSpan(s, 3);
                 ControlGrid.Children.Add(s);
 
                 _isDown = true;
