@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlServerCe;
+using System.Globalization;
 using System.IO;
 using ChartSellaVik.Data;
 using Xunit;
@@ -35,7 +36,7 @@ namespace ChartSellaVik.Tests
         }
 
         [Fact]
-        public void QuoteAndPricesComeBackInDateOrderWithTheSplitApplied()
+        public void QuoteAndPricesComeBackInDateOrderWithTheSplitOfItsExchangeApplied()
         {
             Asset asset = NewAsset();
             PriceStorage.UpdateQuote(asset);
@@ -44,6 +45,7 @@ namespace ChartSellaVik.Tests
             ohlc.Add(40, 41, 42, 39, 400, new DateTime(2024, 3, 1));
             ohlc.Add(30, 31, 32, 29, 300, new DateTime(2023, 12, 29));
             PriceStorage.InsertSplit("NYSE", "ABC", new DateTime(2024, 3, 2), "2-1");
+            PriceStorage.InsertSplit("NZX", "ABC", new DateTime(2024, 3, 3), "4-1");
             PriceStorage.PlainAddHistorical(asset, ohlc);
 
             Asset loaded = new Asset { ID = 7 };
@@ -72,6 +74,32 @@ namespace ChartSellaVik.Tests
             PriceStorage.GetQuote(loaded);
             Assert.Equal(13, loaded.LastPrice);
             Assert.Equal(Day, loaded.LastHistoricalServerUpdateDate);
+        }
+
+        [Fact]
+        public void QuoteAndPricesAreStoredUnderACultureWithADecimalComma()
+        {
+            Asset asset = NewAsset();
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                PriceStorage.UpdateQuote(asset);
+                asset.PreviousClose = 12.25;
+                PriceStorage.UpdateQuote(asset);
+                PriceStorage.AddHistoricalToDatabase(asset, 1, 2, 3, 0.5, 100, Day);
+                PriceStorage.AddHistoricalToDatabase(asset, 5.5, 6.5, 7.5, 4.5, 200, Day);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+
+            Asset loaded = new Asset { ID = 7 };
+            Assert.True(PriceStorage.GetQuote(loaded));
+            Assert.Equal((12.5, 12.25), (loaded.LastPrice, loaded.PreviousClose));
+            PriceStorage.GetHistorical(loaded);
+            Assert.Equal((5.5, 6.5, 4.5), (loaded.OHLC.Open(0), loaded.OHLC.Close(0), loaded.OHLC.Low(0)));
         }
 
         [Fact]
@@ -110,7 +138,7 @@ namespace ChartSellaVik.Tests
             PriceStorage.InsertSplit("NYSE", "ABC", new DateTime(2019, 12, 31), "2-1");
             PriceStorage.InsertSplit("NYSE", "ABC", new DateTime(2009, 1, 2), "3");
 
-            Assert.Equal(new Dictionary<DateTime, double> { { new DateTime(2019, 12, 31), 0.5 } }, PriceStorage.GetSplit("ABC"));
+            Assert.Equal(new Dictionary<DateTime, double> { { new DateTime(2019, 12, 31), 0.5 } }, PriceStorage.GetSplit("ABC", "NYSE"));
             Assert.Equal(new DateTime(2019, 12, 31), PriceStorage.GetLatestKnownSplitDate());
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Data.SqlServerCe;
@@ -98,9 +99,9 @@ namespace ChartSellaVik.Data
         public static bool AssetExists(int ID)
         {
             SqlCeResultSet result = Database.GetResult( string.Format("SELECT * FROM Asset where ID = '{0}'", ID));
-            if (result.HasRows)
-                return true;
-            return false;
+            bool exists = result.HasRows;
+            result.Close();
+            return exists;
         }
         public static void AssetSanityCheck(Asset asset)
         {
@@ -124,6 +125,7 @@ namespace ChartSellaVik.Data
                         dic.Add(result.GetString(Type), result.GetDateTime(Date));
                     }
                 }
+                result.Close();
             }
             catch { }
             return dic;
@@ -168,7 +170,9 @@ namespace ChartSellaVik.Data
                     return result.GetDateTime(Date);
                 }
                 catch { return DateTime.MinValue; }
+                finally { result.Close(); }
             }
+            result.Close();
             return DateTime.MinValue;
            
 
@@ -179,19 +183,19 @@ namespace ChartSellaVik.Data
             
             try
             {
-                q.SQL = string.Format("INSERT INTO Splits (Exchange, Symbol, Date, Ratio) VALUES ('{0} ', '{1}', ?, '{2}');", Sanitize(Exchange), Sanitize(Code), Sanitize(Ratio));
+                q.SQL = string.Format("INSERT INTO Splits (Exchange, Symbol, Date, Ratio) VALUES ('{0}', '{1}', ?, '{2}');", Sanitize(Exchange), Sanitize(Code), Sanitize(Ratio));
                 q.AddTimeParam("Date", Date);
                 q.ExecuteNonQuery();
             } catch(Exception ){ }
            
         }
 
-        public static Dictionary<DateTime, double> GetSplit(string symbol)
+        public static Dictionary<DateTime, double> GetSplit(string symbol, string exchange)
         {
             Dictionary<DateTime, double> dic = new Dictionary<DateTime, double>();
             try
             {
-                SqlCeResultSet result = Database.GetResult(string.Format("SELECT * FROM Splits where symbol='{0}'", Sanitize(symbol)) );
+                SqlCeResultSet result = Database.GetResult(string.Format("SELECT * FROM Splits where symbol='{0}' and Exchange='{1}'", Sanitize(symbol), Sanitize(exchange)) );
 
                 if (result.HasRows)
                 {
@@ -213,6 +217,7 @@ namespace ChartSellaVik.Data
                         catch { }
                     }
                 }
+                result.Close();
             }
             catch { }
             return dic;
@@ -229,7 +234,7 @@ namespace ChartSellaVik.Data
 
                 if (!exists)
                 {
-                    q.SQL = string.Format("INSERT INTO Asset(ID, Symbol, Name, Exchange, LastPrice, PreviousClose, ServerUpdateDate, LastHistoricalServerUpdateDate, Sector, Industry, PE, EPS, DivYield, Shares, DPS, PEG, PTS, PTB) VALUES ({0} , '{1}', '{2}', '{3}', {4}, {5},?,?, '{6}', '{7}', {8}, {9}, {10}, {11}, {12}, {13}, {14}, {15});",
+                    q.SQL = string.Format(CultureInfo.InvariantCulture, "INSERT INTO Asset(ID, Symbol, Name, Exchange, LastPrice, PreviousClose, ServerUpdateDate, LastHistoricalServerUpdateDate, Sector, Industry, PE, EPS, DivYield, Shares, DPS, PEG, PTS, PTB) VALUES ({0} , '{1}', '{2}', '{3}', {4}, {5},?,?, '{6}', '{7}', {8}, {9}, {10}, {11}, {12}, {13}, {14}, {15});",
                         asset.ID, Sanitize(asset.Symbol),
                             Sanitize(asset.Name), Sanitize(asset.Exchange),
                             asset.LastPrice, asset.PreviousClose,
@@ -241,7 +246,7 @@ namespace ChartSellaVik.Data
                 }
                 else
                 {
-                    q.SQL = string.Format(
+                    q.SQL = string.Format(CultureInfo.InvariantCulture,
                             "UPDATE Asset Set \r\n" +
                             "Symbol='{0}', \r\n" +
                             "LastPrice={1}, \r\n" +
@@ -323,13 +328,14 @@ namespace ChartSellaVik.Data
                 asset.PEG = result.GetDouble(result.GetOrdinal("PEG"));
                 asset.PTS = result.GetDouble(result.GetOrdinal("PTS"));
                 asset.PTB = result.GetDouble(result.GetOrdinal("PTB"));
-  
+                result.Close();
                 return true;
                 
 
             }
             else
             {
+                result.Close();
                 return false;
             }
         }
@@ -362,12 +368,13 @@ namespace ChartSellaVik.Data
 
                     
                 }
+                result.Close();
             }
             catch(Exception e){
                 Debug.WriteLine(e.Message);
                     }
 
-            Dictionary<DateTime, double> splits = GetSplit(asset.Symbol);
+            Dictionary<DateTime, double> splits = GetSplit(asset.Symbol, asset.Exchange);
             foreach (KeyValuePair<DateTime, double> kp in splits)
             {
                 for (int i = 0; i < asset.OHLC.Count; i++)
@@ -387,7 +394,7 @@ namespace ChartSellaVik.Data
         public static void AddHistoricalToDatabase(Asset asset, double Open, double Close, double High, double Low, double Volume, DateTime _DateTime)
         {
             Database.Query q = new Database.Query();
-            q.SQL = string.Format("INSERT INTO {0}(D, O, H, L, C, V) VALUES (?, {1}, {2}, {3}, {4}, {5}) ;", HistoricalTable(asset), Open, High, Low, Close, Volume);
+            q.SQL = string.Format(CultureInfo.InvariantCulture, "INSERT INTO {0}(D, O, H, L, C, V) VALUES (?, {1}, {2}, {3}, {4}, {5}) ;", HistoricalTable(asset), Open, High, Low, Close, Volume);
             q.AddTimeParam("D", _DateTime);
             try
             {
@@ -399,7 +406,7 @@ namespace ChartSellaVik.Data
                 try
                 {
                     q = new Database.Query();
-                    q.SQL = string.Format("UPDATE {0} set O={1}, H={2}, L={3}, C={4}, V={5} where D=?;",
+                    q.SQL = string.Format(CultureInfo.InvariantCulture, "UPDATE {0} set O={1}, H={2}, L={3}, C={4}, V={5} where D=?;",
                         HistoricalTable(asset), Open, High, Low, Close, Volume);
                     q.AddTimeParam("D", _DateTime);
                     q.ExecuteNonQuery();
@@ -413,7 +420,7 @@ namespace ChartSellaVik.Data
             try
             {
                 Database.ExecuteNonQuery(string.Format("create table {0} (D DateTime not null,  CONSTRAINT {1} PRIMARY KEY (D),O float not null, H float not null, L float not null, C float not null, V float)",
-                    HistoricalTable(asset), Bracket(asset.Symbol + "_pk")));
+                    HistoricalTable(asset), Bracket(asset.Symbol + "_" + asset.Exchange + "_pk")));
             }
             catch { }
 
