@@ -110,6 +110,7 @@ namespace ChartSellaVik.Data
                 {
                     _pe = value;
                     OnPropertyChanged("PE");
+                    OnPropertyChanged("CalculatedPE");
                     OnPropertyChanged("CalculatedPTB");
                     OnPropertyChanged("CalculatedPTS");
                 }
@@ -163,8 +164,8 @@ namespace ChartSellaVik.Data
         {
             get
             {
-                if (DPS <= 0 || double.IsNaN(DPS))
-                    return 0;
+                if (DPS <= 0 || double.IsNaN(DPS) || LastPrice <= 0)
+                    return DivYield;
 
                 return DPS / LastPrice * 100;
             }

@@ -186,17 +186,20 @@ namespace ChartSellaVik.Data
             {
                 try
                 {
-                    string answer = Internet.CreateWC().DownloadString(url);
-                    WebReturn webReturn = new WebReturn() { Return = answer, Status = WebStatus.OK };
-                    if (answer.Trim() == "")
+                    using (Internet.WebDownload wc = Internet.CreateWC())
                     {
-                        webReturn.Status = WebStatus.ServerIsBlank;
+                        string answer = wc.DownloadString(url);
+                        WebReturn webReturn = new WebReturn() { Return = answer, Status = WebStatus.OK };
+                        if (answer.Trim() == "")
+                        {
+                            webReturn.Status = WebStatus.ServerIsBlank;
+                        }
+                        else if (answer.StartsWith(DatabaseError))
+                        {
+                            webReturn.Status = WebStatus.ServerCannotContactDatabase;
+                        }
+                        return webReturn;
                     }
-                    else if (answer.StartsWith(DatabaseError))
-                    {
-                        webReturn.Status = WebStatus.ServerCannotContactDatabase;
-                    }
-                    return webReturn;
                 }
                 catch (Exception e)
                 {

@@ -122,7 +122,8 @@ namespace ChartSellaVik.Stubs
             Dictionary<string, string> q = new Dictionary<string, string>();
             foreach (string pair in query.TrimStart('?').Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
             {
-                string[] kv = pair.Split(new char[] { '=' }, 2);
+                // as PHP's $_GET reads it: a plus is a space
+                string[] kv = pair.Replace('+', ' ').Split(new char[] { '=' }, 2);
                 q[Uri.UnescapeDataString(kv[0])] = kv.Length > 1 ? Uri.UnescapeDataString(kv[1]) : "";
             }
             return q;
@@ -206,7 +207,7 @@ namespace ChartSellaVik.Stubs
 
         string Search(string query)
         {
-            string text = Encoding.ASCII.GetString(Convert.FromBase64String(query)).Trim();
+            string text = Encoding.UTF8.GetString(Convert.FromBase64String(query)).Trim();
             if (text == "")
             {
                 return "";

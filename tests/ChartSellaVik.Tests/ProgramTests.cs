@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using ChartSellaVik.Data;
@@ -46,6 +47,58 @@ namespace ChartSellaVik.Tests
             string file = WriteCsv("empty.csv", "Name,Value\nA,1\n");
 
             Assert.Throws<Exception>(() => Program.AssetFromCSV(file));
+            // a row short of the date column: not the first row alone as if it were the whole file
+            string cut = WriteCsv("cut.csv", "Close,Date\n11,2024-01-08\n12\n13,2024-01-10\n");
+            Assert.Throws<Exception>(() => Program.AssetFromCSV(cut));
+        }
+
+        [Fact]
+        public void EmptyCandlesAreCountedOnceAgainstTheDailyPrices()
+        {
+            OHLC ohlc = new OHLC();
+            for (int load = 0; load < 2; load++)   // as PriceStorage.GetHistorical loads the prices again
+            {
+                ohlc.Clear();
+                for (int i = 0; i < 10; i++)
+                {
+                    double high = i < 2 ? 10 : 11;   // two flat days
+                    ohlc.Add(10, 10, high, 10, 100, new DateTime(2024, 1, 8).AddDays(i < 5 ? i : i + 2));
+                }
+            }
+            Assert.Equal(0.2, ohlc.PercentEmptyCandles);
+
+            ohlc.ChangePeriod(Periods.Weekly);
+
+            Assert.Equal(0.2, ohlc.PercentEmptyCandles);
+            Assert.Equal(0, ohlc.GetSubscriberCount());
+        }
+
+        [Fact]
+        public void FundamentalsFallBackToTheServerFiguresAndTellTheView()
+        {
+            Asset asset = new Asset() { DivYield = 2.5 };
+            Assert.Equal(2.5, asset.CalculatedDivYield);   // no dividend per share
+            asset.DPS = 1;
+            Assert.Equal(2.5, asset.CalculatedDivYield);   // no price yet
+            asset.LastPrice = 50;
+            Assert.Equal(2, asset.CalculatedDivYield);
+
+            List<string> changed = new List<string>();
+            asset.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+            asset.PE = 12;
+            Assert.Equal(12, asset.CalculatedPE);
+            Assert.Contains("CalculatedPE", changed);
+        }
+
+        [Fact]
+        public void ForecasterLearnsOnAfterTargetsOfZero()
+        {
+            ChartSellaVik.Data.AI.NLMS nlms = new ChartSellaVik.Data.AI.NLMS(1);
+            nlms.Train(new double[] { 1 }, 0);
+            nlms.Train(new double[] { 1 }, 0);
+            nlms.Train(new double[] { 1 }, 3);
+
+            Assert.Equal(3, nlms.Evaluate(new double[] { 1 }), 6);
         }
 
         [Fact]

@@ -105,6 +105,17 @@ namespace ChartSellaVik.Tests
         }
 
         [Fact]
+        public void SearchQueryReachesTheServerWhole()
+        {
+            Assert.Equal("Газпром", System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(SellaVikSearch.EncodeTo64("Газпром"))));
+
+            var result = RunSearch("Газпром");   // "0JPQsNC30L/RgNC+0Lw=" in base64
+
+            Assert.Equal(Search.SearchStatus.OK, result.Item1);
+            Assert.Empty(result.Item2);
+        }
+
+        [Fact]
         public void PricesAreDownloadedAndKept()
         {
             Asset globex = Add("GLBX");

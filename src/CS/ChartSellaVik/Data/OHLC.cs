@@ -35,7 +35,7 @@ namespace ChartSellaVik.Data
         {
             get
             {
-                return CountSame / (double)Count;
+                return CountSame / (double)rClose.Count;
             }
         }
 
@@ -109,6 +109,7 @@ namespace ChartSellaVik.Data
             rLow.Clear();
             rVolume.Clear();
             rTime.Clear();
+            CountSame = 0;
             vClose = rClose;
             vOpen = rOpen;
             vHigh = rHigh;
@@ -314,7 +315,7 @@ namespace ChartSellaVik.Data
                     }
                 }
             }
-            catch { }
+            catch { o.Clear(); }
             finally
             {
                 if (sr != null) sr.Close();
@@ -424,7 +425,7 @@ namespace ChartSellaVik.Data
             int count = 0;
             if (eh != null)
             {
-                count = eh.GetInvocationList().Length;
+                count = eh.GetInvocationList().Length - 1;
             }
 
             return count;

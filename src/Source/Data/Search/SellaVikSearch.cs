@@ -12,7 +12,7 @@ namespace ChartSellaVik.Data.Search
 
 		public static string EncodeTo64(string toEncode)
 		{
-			byte[] toEncodeAsBytes = System.Text.Encoding.ASCII.GetBytes(toEncode);
+			byte[] toEncodeAsBytes = System.Text.Encoding.UTF8.GetBytes(toEncode);
 			string returnValue = System.Convert.ToBase64String(toEncodeAsBytes);
 			return returnValue;
 		}
@@ -24,7 +24,7 @@ namespace ChartSellaVik.Data.Search
 			BackgroundWorker bgw = sender as BackgroundWorker;
 			string url = "http://www.search-service.example/data/access/search.php?query={0}";
 			string b64 = EncodeTo64(lastQuery);
-			url = String.Format(url, b64);            
+			url = String.Format(url, Uri.EscapeDataString(b64));            
 
 			Debug.WriteLine("URL: " + url);
 			

@@ -53,7 +53,7 @@ namespace ChartSellaVik.Data.AI
 			if (count > 0) {
 				se +=  err * err;
                 sq += Math.Pow(output - last_output, 2);
-				mu = sq / se;
+				if (se > 0) mu = sq / se;
 			}
 			count++;
 			last_output = output;
