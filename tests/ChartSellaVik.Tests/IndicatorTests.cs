@@ -120,5 +120,117 @@ namespace ChartSellaVik.Tests
             // bar 2 falls under 8: SAR jumps to the high 11; bar 4 rises over 10: SAR drops to the low 6
             Equal(new double[] { 8, 11, 11, 6 }, psar.Y);
         }
+
+        [Fact]
+        public void ShortHistory_GivesNoValues()
+        {
+            Asset asset = AssetOf(10, 11, 12, 11, 10);
+            KeltnerChannels kc = new KeltnerChannels();
+            kc.Load(asset);
+            RSI rsi = new RSI();
+            rsi.Load(asset);
+
+            // both want more than five bars at their default periods of 10
+            Assert.Empty(kc.X);
+            Assert.Empty(rsi.X);
+        }
+
+        [Fact]
+        public void FlatPrices_OscillatorsAtMiddle()
+        {
+            Asset asset = AssetOf(5, 5, 5, 5);
+            FullStochastic fs = new FullStochastic();
+            fs.Info.NumParam[0].Value = 2;
+            fs.Info.NumParam[1].Value = 1;
+            fs.Info.NumParam[2].Value = 1;
+            fs.Load(asset);
+            BollingerBandPercentB pb = new BollingerBandPercentB();
+            pb.Info.NumParam[0].Value = 2;
+            pb.Load(asset);
+            RSI rsi = new RSI();
+            rsi.Info.NumParam[0].Value = 2;
+            rsi.Load(asset);
+
+            // no range, no band width, no gains or losses
+            Equal(new double[] { 50, 50, 50 }, fs.D);
+            Equal(new[] { 0.5, 0.5, 0.5 }, pb.Y);
+            Equal(new double[] { 50, 50 }, rsi.Y);
+        }
+
+        [Fact]
+        public void Aroon_FreshHighIsHundred()
+        {
+            Aroon aroon = new Aroon();
+            aroon.Info.NumParam[0].Value = 3;
+            aroon.Load(AssetOf(1, 2, 3, 4));
+
+            // each bar a new high; the low of the window two bars back
+            Equal(new double[] { 100, 100 }, aroon.up);
+            Equal(new[] { 100 / 3.0, 100 / 3.0 }, aroon.down);
+        }
+
+        [Fact]
+        public void HeikinAshi_OpensFromPreviousCandle()
+        {
+            HeikinAshi ha = new HeikinAshi();
+            ha.Load(AssetOf(
+                new double[] { 11, 13, 8 },
+                new double[] { 9, 10, 6 },
+                new double[] { 10, 12, 7 }));
+
+            // close (O+H+L+C)/4; open the middle of the previous candle's body, above bar 2's gap down
+            Equal(new[] { 11.75, 7 }, ha.xClose);
+            Equal(new[] { 10, 10.875 }, ha.xOpen);
+            Equal(new[] { 13, 10.875 }, ha.xHigh);
+            Equal(new double[] { 10, 6 }, ha.xLow);
+        }
+
+        [Fact]
+        public void VWATP_PeriodOneIsTypicalPrice()
+        {
+            VWATP vwatp = new VWATP();
+            vwatp.Info.NumParam[0].Value = 1;
+            vwatp.Load(AssetOf(new double[] { 12, 13 }, new double[] { 9, 10 }, new double[] { 10, 13 }));
+
+            Equal(new double[] { 31 / 3.0, 12 }, vwatp.Y);
+        }
+
+        [Fact]
+        public void Swings_SameWhenCalculatedAgain()
+        {
+            // bar 2 breaks out both ways, bar 3 makes a new high, the rest stay in range
+            double[] high = new double[20], low = new double[20], close = new double[20];
+            for (int i = 0; i < 20; i++)
+            {
+                high[i] = i < 4 ? new double[] { 10, 10, 12, 13 }[i] : 12.5;
+                low[i] = i < 4 ? new double[] { 8, 8, 6, 7 }[i] : 7;
+                close[i] = 10;
+            }
+            Asset asset = AssetOf(high, low, close);
+            FractalSwings fractal = new FractalSwings();
+            fractal.Load(asset);
+            AutoSwing auto = new AutoSwing();
+            auto.Load(asset);
+            fractal.Calculate();
+            auto.Calculate();
+
+            // with no swing yet, an outside bar starts with the low
+            Equal(new double[] { 6, 13 }, fractal.Y);
+            Equal(new double[] { 6, 13 }, auto.Y);
+        }
+
+        [Fact]
+        public void SwingForecaster_RegularZigzagLearnsFastest()
+        {
+            double[] close = new double[30];
+            for (int i = 0; i < close.Length; i++)
+            {
+                close[i] = i % 2 == 0 ? 10 : 12;
+            }
+            SwingForecaster forecaster = new SwingForecaster(AssetOf(close));
+
+            // every swing repeats the one before it: the fastest rate of the search (0.01 to 0.25) forecasts best
+            Assert.Equal(0.25, forecaster.LearningRate, 4);
+        }
     }
 }

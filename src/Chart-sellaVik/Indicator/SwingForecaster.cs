@@ -238,7 +238,7 @@ namespace ChartSellaVik.Data.Indicator
       double maxLR = 0;
       for (int size = 1; size < 10; size++)
       {
-        for (double lr = 0.01; lr <= 0.25; lr += 0.01)
+        for (double lr = 0.01; lr < 0.255; lr += 0.01)
         {
 
           _learningrate = lr;
@@ -250,7 +250,7 @@ namespace ChartSellaVik.Data.Indicator
           double total = 0;
           double counter = 0;
 
-          int innerCounter = swings.Y.Count - 1;
+          int innerCounter = swings.Y.Count - 1 - horizon;
 
           for (int i = Yf.Count - 1 - horizon;
             i >= Math.Max(Math.Round((double)Yf.Count / 2 - 1), 0); i--)

@@ -52,7 +52,7 @@ namespace ChartSellaVik.Data.Indicator
                     bottomN = Math.Min(bottomN, Asset.OHLC.Low(j));
                 }
 
-                K.Add((Asset.OHLC.Close(i) - bottomN) / (topN - bottomN) * 100);
+                K.Add(topN == bottomN ? 50 : (Asset.OHLC.Close(i) - bottomN) / (topN - bottomN) * 100);
                 if (K.Count >= k)
                 {
                     double witnessK = 0;

@@ -40,6 +40,8 @@ namespace ChartSellaVik.Data.Indicator
             int n = (int)Info.NumParam[2].Value;
             int k = Math.Max(N, n);
 
+            if (Asset.OHLC.Count < k) return;
+
             double trAverage = 0;
             int trSkip = k - n;
 

@@ -56,9 +56,9 @@ namespace ChartSellaVik.Data.Indicator
                 for(int i = 1; i < Asset.OHLC.Count; i++)
                 {
                     xClose.Add((Asset.OHLC.Close(i) + Asset.OHLC.High(i) + Asset.OHLC.Low(i) + Asset.OHLC.Open(i))/4);
-                    xOpen.Add((Asset.OHLC.Open(i-1)+Asset.OHLC.Close(i-1))/2);
-                    xHigh.Add(Math.Max(Asset.OHLC.High(i), Math.Max(Asset.OHLC.Open(i), Asset.OHLC.Close(i))));
-                    xLow.Add(Math.Min(Asset.OHLC.Low(i), Math.Min(Asset.OHLC.Open(i), Asset.OHLC.Close(i))));
+                    xOpen.Add(xOpen.Count == 0 ? (Asset.OHLC.Open(i-1)+Asset.OHLC.Close(i-1))/2 : (xOpen.Last()+xClose[xClose.Count-2])/2);
+                    xHigh.Add(Math.Max(Asset.OHLC.High(i), Math.Max(xOpen.Last(), xClose.Last())));
+                    xLow.Add(Math.Min(Asset.OHLC.Low(i), Math.Min(xOpen.Last(), xClose.Last())));
                     xTime.Add(Asset.OHLC.Time(i));
                 }
         }

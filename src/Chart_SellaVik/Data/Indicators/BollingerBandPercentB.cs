@@ -47,7 +47,7 @@ namespace ChartSellaVik.Data.Indicator
             for (int j = 0; j < bb.X.Count; j++)
             {
                 X.Add(bb.X[j]);
-                Y.Add((Close(start + j) - bb.low[j]) / (bb.high[j] - bb.low[j]));
+                Y.Add(bb.high[j] == bb.low[j] ? 0.5 : (Close(start + j) - bb.low[j]) / (bb.high[j] - bb.low[j]));
             }
         }
     }

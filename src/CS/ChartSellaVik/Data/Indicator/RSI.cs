@@ -11,6 +11,7 @@ namespace ChartSellaVik.Data.Indicator
 
         private double calcRSI(double avgG, double avgL)
         {
+            if (avgG == 0 && avgL == 0) return 50;
             return 100 - (100 / (1 + (avgG / avgL)));
         }
         
@@ -52,6 +53,9 @@ namespace ChartSellaVik.Data.Indicator
             Y = new List<Double>();
 
             int period = (int)(Info.NumParam[0].Value);
+
+            if (Asset.OHLC.Count <= period)
+                return;
 
             double 
                 avgGain = 0,

@@ -97,8 +97,8 @@ namespace ChartSellaVik.Data.Indicator
 
                     
                 }
-                d_up = d_up / period * 100;
-                d_down = d_down / period * 100;
+                d_up = (period - d_up) / period * 100;
+                d_down = (period - d_down) / period * 100;
 
                 X.Add(this.Time(x));
                 up.Add(d_up);

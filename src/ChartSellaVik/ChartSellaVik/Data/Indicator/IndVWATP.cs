@@ -44,7 +44,7 @@ namespace ChartSellaVik.Data.Indicator
                 for (int i = 0; i < Asset.OHLC.Count; i++)
                 {
                     X.Add(Time(i));
-                    Y.Add(Close(i));
+                    Y.Add((High(i) + Low(i) + Close(i)) / 3.0);
                 }
             }
             else

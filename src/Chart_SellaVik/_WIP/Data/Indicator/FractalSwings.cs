@@ -42,6 +42,7 @@ namespace ChartSellaVik.Data.Indicator
             Y = new List<double>();
 
             int Sensitivity = (int)Info.NumParam[0].Value;
+            last = false;
 
             for (int i = Sensitivity; i < Asset.OHLC.Count; ++i)
             {

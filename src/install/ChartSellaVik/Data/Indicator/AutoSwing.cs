@@ -40,6 +40,7 @@ namespace ChartSellaVik.Data.Indicator
         {
             X = new List<DateTime>();
             Y = new List<double>();
+            last = false;
             double min = Math.Round(Asset.OHLC.Count * 0.1);
             double step = (min - end) / (double)(Asset.OHLC.Count);
             for (int i = (int)min; i < Asset.OHLC.Count; i++)
