@@ -51,7 +51,7 @@ namespace ChartSellaVik.Viz
             LowLine.FilterPoints();
 
             Max = HighLine.Max;
-            Min = LowLine.Max;
+            Min = LowLine.Min;
         }
 
         protected override void OnRender(DrawingContext dc)

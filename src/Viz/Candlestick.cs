@@ -250,8 +250,8 @@ namespace ChartSellaVik.Viz
 			double width = locate(this.DataSource.X(0) + (this.right - this.left));
 			double max = this.ParentChart.OrigWindow.Right - this.ParentChart.OrigWindow.Left;
 			double hgap = 1;
-			if (Math.Ceiling(width / Math.Round(max / 6)) > hgap)
-				hgap = Math.Ceiling(width / Math.Round(max / 6));
+			if (Math.Ceiling(width / Math.Max(Math.Round(max / 6), 1)) > hgap)
+				hgap = Math.Ceiling(width / Math.Max(Math.Round(max / 6), 1));
 
 			int new_l_index = Math.Max(l_index - 1, 0);
 			int new_r_index = Math.Min(r_index + 1, DataSource.Count() - 1);
@@ -283,7 +283,7 @@ namespace ChartSellaVik.Viz
 
 		int locate(double x)
 		{
-			int Mid = DataSource.Count() / 2 - 1, Low = 0, High = DataSource.Count() - 1;
+			int Mid = (DataSource.Count() - 1) / 2, Low = 0, High = DataSource.Count() - 1;
 
 			if (DataSource.Count() == 0)
 				return -1;
@@ -294,6 +294,8 @@ namespace ChartSellaVik.Viz
 
 			while (true)
 			{
+				if (Mid >= DataSource.Count())
+					return DataSource.Count() - 1;
 				var dd = DataSource.X(Mid);
 				if (double.IsNaN(dd))
 					Mid++;

@@ -116,7 +116,12 @@ namespace ChartSellaVik.Viz
                         if (left > screenLeft)
                             ThisMatrixModify(new TranslateTransform(screenLeft - left, 0));
                         if (right < screenRight)
-                            ThisMatrixModify(new ScaleTransform(screenRight / right, 1));
+                        {
+                            if (right > screenLeft)
+                                ThisMatrixModify(new ScaleTransform(screenRight / right, 1));
+                            else
+                                ThisMatrixModify(new TranslateTransform(screenRight - right, 0));
+                        }
                     }
                 }
             }

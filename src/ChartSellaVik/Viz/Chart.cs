@@ -458,6 +458,7 @@ namespace ChartSellaVik.Viz
                 var topangle = PointToScreen(new Point(0, top)).Y;
 
                 View.Translate(0, -topangle);
+                topangle = PointToScreen(new Point(0, top)).Y;
 
                 var bottomangle = PointToScreen(new Point(0, bottom)).Y;
 

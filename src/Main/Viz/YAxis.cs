@@ -60,10 +60,7 @@ namespace ChartSellaVik.Viz
             set
             {
                 display = value;
-                if (!display)
-                {
-                    SetWidth();
-                }
+                SetWidth();
             }
         }
 

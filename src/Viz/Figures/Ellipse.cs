@@ -16,7 +16,7 @@ namespace ChartSellaVik.Viz.Figures
         protected override void OnRender(DrawingContext dc)
         {
             FilterPoints();
-            if (DoStroke || DoHighlight)
+            if (DoStroke || DoHighlight || IsValidBrush(Fill))
             {
                 Point p1, p2;
                 if (End.X < Start.X)

@@ -19,7 +19,7 @@ namespace ChartSellaVik.Viz.Figures
         protected override void OnRender(DrawingContext dc)
         {
             FilterPoints();
-            if (DoStroke || DoHighlight)
+            if (DoStroke || DoHighlight || IsValidBrush(Fill))
             {
                 Point p1 = ToScreen(Start);
                 Point p2 = ToScreen(End);

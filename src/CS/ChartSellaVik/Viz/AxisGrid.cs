@@ -73,7 +73,7 @@ namespace ChartSellaVik.Viz
                     span.TotalDays / 7,
                     span.TotalDays / 30,
                     span.TotalDays / 60,
-                    span.TotalDays / 228,
+                    span.TotalDays / 182,
                     span.TotalDays / 365,
                     span.TotalDays / 365 / 10
                 };

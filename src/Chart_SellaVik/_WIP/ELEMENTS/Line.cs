@@ -132,8 +132,8 @@ namespace ChartSellaVik.Viz
             double width = ParentChart.OrigWindow.Right - ParentChart.OrigWindow.Left;
 
             double grid = 1;
-            if (Math.Ceiling(tempi / Math.Round(width / 6)) > grid)
-                grid = Math.Ceiling(tempi / Math.Round(width / 6));
+            if (Math.Ceiling(tempi / Math.Max(Math.Round(width / 6), 1)) > grid)
+                grid = Math.Ceiling(tempi / Math.Max(Math.Round(width / 6), 1));
 
             int start = Math.Max(i1 - 1, 0);
             int end = Math.Min(i2 + 1, DataSource.Count() - 1);
@@ -198,7 +198,7 @@ namespace ChartSellaVik.Viz
         /// <summary> Locate a time index in the ds list (binary)</summary>
         private int locate(double x)
         {
-            int mid = DataSource.Count() / 2 - 1;
+            int mid = (DataSource.Count() - 1) / 2;
             int low = 0;
             int high = DataSource.Count() - 1;
 
@@ -458,6 +458,8 @@ namespace ChartSellaVik.Viz
 
 
                     width *= 0.5;
+                    if (FilteredPoints.Count == 1)
+                        width = ParentChart.Window.Width / 20;
                     double screenWidth = ParentChart.View.PointToScreen(new Point(width, 0)).X -
                         ParentChart.View.PointToScreen(new Point(0, 0)).X;
 

@@ -17,7 +17,7 @@ namespace ChartSellaVik.Viz.Figures
 		protected override void OnRender(DrawingContext dc)
         {
 			FilterPoints();
-            if (DoStroke || DoHighlight)
+            if (DoStroke || DoHighlight || IsValidBrush(Fill))
             {
                 Point point, ipoint;
 				
