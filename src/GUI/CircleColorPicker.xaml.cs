@@ -167,10 +167,11 @@ namespace ChartSellaVik.GUI
         {
            
             if (OpacitySlider.Value == 0) OpacitySlider.Value = 255;
-            pixels = new byte[4];
+            byte[] picked = new byte[4];
             try
             {
-                (Picker.Source as BitmapSource).CopyPixels(new Int32Rect((int)(Mouse.GetPosition(Picker)).X, (int)(Mouse.GetPosition(Picker)).Y, 1, 1), pixels, 4, 0);
+                (Picker.Source as BitmapSource).CopyPixels(new Int32Rect((int)(Mouse.GetPosition(Picker)).X, (int)(Mouse.GetPosition(Picker)).Y, 1, 1), picked, 4, 0);
+                pixels = picked;
                 onChange();
                 onClose();
             }

@@ -119,7 +119,7 @@ namespace ChartSellaVik.GUI
         private void CloseSearchScreen()
         {
             this.WindowGrid.Children.Remove(this.searchscreen);
-            this.about.Visibility = Visibility.Hidden;
+            this.searchscreen.Visibility = Visibility.Hidden;
             this.InsideWindowGrid.BitmapEffect = null;
         }
 
@@ -237,11 +237,11 @@ namespace ChartSellaVik.GUI
         private void OpenSearchScreen()
         {
             this.CreateSearchScreen();
-            if (this.searchscreen.Parent != this.SuperGrid)
+            if (this.searchscreen.Parent != this.WindowGrid)
             {
                 this.DoBlur(this.InsideWindowGrid, 10.0);
                 this.WindowGrid.Children.Add(this.searchscreen);
-                this.about.Visibility = Visibility.Visible;
+                this.searchscreen.Visibility = Visibility.Visible;
                 this.searchscreen.HorizontalAlignment = HorizontalAlignment.Left;
                 this.searchscreen.VerticalAlignment = VerticalAlignment.Top;
                 this.searchscreen.Margin = new Thickness(Mouse.GetPosition(this).X, Mouse.GetPosition(this).Y, 0.0, 0.0);

@@ -30,7 +30,9 @@ namespace ChartSellaVik.Testing
 
         private void DataGrid_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            Debug.WriteLine(((sender as DataGrid).SelectedItem as Asset).Name);
+            Asset asset = (sender as DataGrid).SelectedItem as Asset;
+            if (asset != null)
+                Debug.WriteLine(asset.Name);
         }
 
         private void StackPanel_MouseUp(object sender, MouseButtonEventArgs e)
@@ -51,9 +53,9 @@ namespace ChartSellaVik.Testing
             const double MaxVal = 10;
 
             var textBox = sender as TextBox;
-            var selectedText = textBox.SelectionLength == textBox.Text.Length ? "" : textBox.Text;
+            var selectedText = textBox.Text.Remove(textBox.SelectionStart, textBox.SelectionLength);
             var currentText = e.Text;
-            var combinedText = selectedText + currentText;
+            var combinedText = selectedText.Insert(textBox.SelectionStart, currentText);
 
             double val;
 

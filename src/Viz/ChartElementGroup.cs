@@ -90,6 +90,21 @@ namespace ChartSellaVik.Viz
             InvalidateVisual();
         }
 
+        /// <summary>
+        /// Takes all the parts out
+        /// </summary>
+        public void Clear()
+        {
+            foreach (ChartElement ce in elements)
+            {
+                RemoveVisualChild(ce);
+                RemoveLogicalChild(ce);
+            }
+            elements.Clear();
+            InvalidateMeasure();
+            InvalidateVisual();
+        }
+
         protected override Visual GetVisualChild(int index)
         {
             return elements[index];

@@ -142,7 +142,7 @@ namespace ChartSellaVik.GUI
 
       TextBox Stext = new TextBox();
       Stext.HorizontalContentAlignment = HorizontalAlignment.Left;
-      Stext.Text = double.MaxValue.ToString();
+      Stext.Text = string.Format("{0:,0.##}", Sslider.Value);
 
       TextBox tb = Stext;
       tb.Tag = new double[] { min, max, (frequency == Math.Round(frequency) ? 1 : 0)};
@@ -195,10 +195,10 @@ namespace ChartSellaVik.GUI
       max = tag[1];
       round =tag[2];
 
-      string text = textbox.SelectionLength == textbox.Text.Length ? "" : textbox.Text;
+      string text = textbox.Text.Remove(textbox.SelectionStart, textbox.SelectionLength);
       string newText = e.Text;
 
-      string textEnter = text + newText;
+      string textEnter = text.Insert(textbox.SelectionStart, newText);
 
       double conversion = 0;
 
@@ -229,7 +229,7 @@ namespace ChartSellaVik.GUI
         e.Handled = true;
         return;
       }
-      textbox.Text = conversion.ToString();
+      textbox.Text = round == 1 ? conversion.ToString() : textEnter;
       textbox.CaretIndex = textbox.Text.Length;
       e.Handled = true;
     }

@@ -27,9 +27,10 @@ namespace ChartSellaVik.GUI
             catch { }
         }
         public Message(string Text, string Title)
-            : this(Text)
+            : this()
         {
             TitleLabel.Content = Title;
+            MessageBox.Text = Text;
             try
             {
                 ShowDialog();

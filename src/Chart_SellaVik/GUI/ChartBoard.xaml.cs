@@ -228,7 +228,7 @@ namespace ChartSellaVik.GUI
 
         private void LoadAssetTab()
         {
-            if (Asset.Exchange.ToUpper() == "INDEX" || Asset.Exchange.ToUpper() == "FOREX" || Asset.Sector.ToUpper() == "INDEX")
+            if ((Asset.Exchange ?? "").ToUpper() == "INDEX" || (Asset.Exchange ?? "").ToUpper() == "FOREX" || (Asset.Sector ?? "").ToUpper() == "INDEX")
             {
                 FundamentalData.Visibility = Visibility.Collapsed;
                 FundamentalData2.Visibility = Visibility.Collapsed;
@@ -702,6 +702,8 @@ namespace ChartSellaVik.GUI
 
         public void IntervalView(TimeInterval ti)
         {
+            if (Asset.OHLC.Count == 0)
+                return;
             DateTime last = Asset.OHLC.Time((int)Asset.OHLC.Count - 1);
             DateTime first = Asset.OHLC.Time(0);
             switch (ti)
@@ -1000,8 +1002,12 @@ namespace ChartSellaVik.GUI
                         Mother.DownloadError();
                     });
                 }
-                catch
+                catch (Exception ex)
                 {
+                    ThreadManager.Dispatch(this, delegate()
+                    {
+                        Message.Error(ex.Message);
+                    });
                 }
                 finally
                 {
@@ -1047,8 +1053,12 @@ namespace ChartSellaVik.GUI
                             Mother.DownloadError();
                         });
                 }
-                catch
+                catch (Exception ex)
                 {
+                    ThreadManager.Dispatch(this, delegate()
+                        {
+                            Message.Error(ex.Message);
+                        });
                 }
                 finally
                 {

@@ -18,6 +18,12 @@ namespace ChartSellaVik.GUI
             Helper.Updater.ProgressChanged += new Helper.Updater.ProgressChangedHandler(ProgressChanged);
             Helper.Updater.UpdateCompleted += new Helper.Updater.UpdateCompletedHandler(Done);
             Helper.Updater.ErrorWithUpdating += new Helper.Updater.ErrorWithUpdatingHandler(Error);
+            Closed += delegate
+            {
+                Helper.Updater.ProgressChanged -= new Helper.Updater.ProgressChangedHandler(ProgressChanged);
+                Helper.Updater.UpdateCompleted -= new Helper.Updater.UpdateCompletedHandler(Done);
+                Helper.Updater.ErrorWithUpdating -= new Helper.Updater.ErrorWithUpdatingHandler(Error);
+            };
 
             HideAll();
             Panel1.Visibility = System.Windows.Visibility.Visible;

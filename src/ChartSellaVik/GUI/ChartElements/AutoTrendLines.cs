@@ -43,6 +43,8 @@ namespace ChartSellaVik.GUI.ChartElements
 
             SetExtraText();
 
+            if (bin != null)
+                TotalDelete();
             bin = new List<TrendLine>();
             highBin = new List<TrendLine>();
             lowBin = new List<TrendLine>();
@@ -66,27 +68,29 @@ namespace ChartSellaVik.GUI.ChartElements
             }
 
             var close = Asset.OHLC.Close(Asset.OHLC.Count - 1);
-            var distances = new SortedDictionary<double, TrendLine>();
+            var distances = new List<KeyValuePair<double, TrendLine>>();
             foreach (var tl in highBin)
             {
-                distances.Add(Math.Abs(close - tl._End.Y), tl);
+                distances.Add(new KeyValuePair<double, TrendLine>(Math.Abs(close - tl._End.Y), tl));
             }
+            distances = distances.OrderBy(d => d.Key).ToList();
 
             for (int i = Math.Min(4, distances.Count); i < distances.Count; i++)
             {
-                bin.Remove(distances.Values.ElementAt(i));
-                highBin.Remove(distances.Values.ElementAt(i));
+                bin.Remove(distances[i].Value);
+                highBin.Remove(distances[i].Value);
             }
-             distances = new SortedDictionary<double, TrendLine>();
+             distances = new List<KeyValuePair<double, TrendLine>>();
             foreach (var tl in lowBin)
             {
-                distances.Add(Math.Abs(close - tl._End.Y), tl);
+                distances.Add(new KeyValuePair<double, TrendLine>(Math.Abs(close - tl._End.Y), tl));
             }
+            distances = distances.OrderBy(d => d.Key).ToList();
 
             for (int i = Math.Min(4, distances.Count); i < distances.Count; i++)
             {
-                bin.Remove(distances.Values.ElementAt(i));
-                lowBin.Remove(distances.Values.ElementAt(i));
+                bin.Remove(distances[i].Value);
+                lowBin.Remove(distances[i].Value);
             }
 
 

@@ -40,6 +40,11 @@ namespace ChartSellaVik.GUI.ChartElements
 
         public virtual void Load(Asset asset)
         {
+            Clear();
+            Lines.Clear();
+            areas.Clear();
+            areastinglecolors.Clear();
+            contextmenu = null;
 			if (indicator != null && indicator.Asset != null) 
 			{
 				indicator.Asset.OHLC.DataChangedEvent -= iSourceChanged;
@@ -650,6 +655,11 @@ namespace ChartSellaVik.GUI.ChartElements
 
         public override void Load(Asset asset)
         {
+            foreach (TrendLine l in bin)
+            {
+                ParentChart.Remove(l);
+            }
+            bin = new List<TrendLine>();
             base.Load(asset);
 
             Data.Indicator.AutoTrendLines2 ind = indicator as Data.Indicator.AutoTrendLines2;
