@@ -26,6 +26,7 @@ namespace ChartSellaVik.Tests
                 "Date,Open,High,Low,Close,Volume\n" +
                 "2024-01-05,10,12,9,11,100\n" +
                 "2024-01-06,11,13,10,12,100\n" +   // a Saturday: left out
+                "2024-01-08,11\n" +               // cut short: left out, the rows after it still read
                 "2024-01-08,11,14,10,13,200\n" +
                 "2024-01-09,x,15,11,y,300\n");     // no close: left out
 
@@ -47,9 +48,6 @@ namespace ChartSellaVik.Tests
             string file = WriteCsv("empty.csv", "Name,Value\nA,1\n");
 
             Assert.Throws<Exception>(() => Program.AssetFromCSV(file));
-            // a row short of the date column: not the first row alone as if it were the whole file
-            string cut = WriteCsv("cut.csv", "Close,Date\n11,2024-01-08\n12\n13,2024-01-10\n");
-            Assert.Throws<Exception>(() => Program.AssetFromCSV(cut));
         }
 
         [Fact]

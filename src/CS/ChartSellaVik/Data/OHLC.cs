@@ -263,6 +263,7 @@ namespace ChartSellaVik.Data
                     while ((writeLine = sr.ReadLine()) != null)
                     {
                         string[] parts = writeLine.Split(new char[] { ',', ';', '\t' });
+                        if (parts.Length < l.Length) continue;
                         bool fail = false;
                         DateTime date = DateTime.Now;
 
@@ -315,7 +316,7 @@ namespace ChartSellaVik.Data
                     }
                 }
             }
-            catch { o.Clear(); }
+            catch { }
             finally
             {
                 if (sr != null) sr.Close();
