@@ -10,6 +10,7 @@ namespace ChartSellaVik.Helper
     public class Debug
     {
         public static string output = "";
+        static object outputLock = new object();
 
         public static void WriteLine(object text)
         {
@@ -17,7 +18,8 @@ namespace ChartSellaVik.Helper
             MethodBase method = new StackTrace().GetFrame(1).GetMethod();
             string idon = String.Format("DEBUG ({0}) {1}.{2}:\t{3}", threadid, method.DeclaringType.Name, method.Name, text.ToString());
 
-            output += idon + "\n";
+            lock (outputLock)
+                output += idon + "\n";
         }
 
         public class DebugWindow : Window

@@ -217,7 +217,7 @@ namespace ChartSellaVik.Helper
             if (WebRequest.DefaultWebProxy.GetProxy(new Uri(url)).ToString() == url)
                 return false;
 
-            WebClient wc = new WebClient();
+            using WebClient wc = new WebClient();
 
             try
             {
@@ -227,9 +227,9 @@ namespace ChartSellaVik.Helper
             }
             catch (WebException ex)
             {
-                HttpWebResponse response = ex.Response as HttpWebResponse;
-                if (response == null || response.StatusCode != HttpStatusCode.ProxyAuthenticationRequired)
-                    return false;
+                using (HttpWebResponse response = ex.Response as HttpWebResponse)
+                    if (response == null || response.StatusCode != HttpStatusCode.ProxyAuthenticationRequired)
+                        return false;
             }
 
             WebRequest.DefaultWebProxy.Credentials = CredentialCache.DefaultCredentials;
@@ -242,9 +242,9 @@ namespace ChartSellaVik.Helper
             }
             catch (WebException ex)
             {
-                HttpWebResponse response = ex.Response as HttpWebResponse;
-                if (response == null || response.StatusCode != HttpStatusCode.ProxyAuthenticationRequired)
-                    return false;
+                using (HttpWebResponse response = ex.Response as HttpWebResponse)
+                    if (response == null || response.StatusCode != HttpStatusCode.ProxyAuthenticationRequired)
+                        return false;
             }
 
             SetCredentials();
@@ -258,11 +258,11 @@ namespace ChartSellaVik.Helper
             }
             catch (WebException ex)
             {
-                HttpWebResponse response = ex.Response as HttpWebResponse;
-                if (response != null && response.StatusCode == HttpStatusCode.ProxyAuthenticationRequired)
-                    return true;
-                else
-                    return false;
+                using (HttpWebResponse response = ex.Response as HttpWebResponse)
+                    if (response != null && response.StatusCode == HttpStatusCode.ProxyAuthenticationRequired)
+                        return true;
+                    else
+                        return false;
             }
         }
     }

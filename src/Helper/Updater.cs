@@ -25,6 +25,7 @@ namespace ChartSellaVik.Helper
         #endregion // Events
 
         static bool updating;
+        static bool handlersAdded;
 
         #region Methods
 
@@ -47,26 +48,33 @@ namespace ChartSellaVik.Helper
 
         public static void UpdateAsync()
         {
+            bool wasUpdating = updating;
             try
             {
                 ApplicationDeployment deployment = ApplicationDeployment.CurrentDeployment;
-                deployment.UpdateProgressChanged += (s, e) => { if (ProgressChanged != null) ProgressChanged(e); };
-                deployment.UpdateCompleted += (s, e) =>
+                // the deployment is the same object on every call: its handlers are added once
+                if (!handlersAdded)
                 {
-                    updating = false;
-                    if (e.Error != null)
+                    deployment.UpdateProgressChanged += (s, e) => { if (ProgressChanged != null) ProgressChanged(e); };
+                    deployment.UpdateCompleted += (s, e) =>
                     {
-                        if (ErrorWithUpdating != null) ErrorWithUpdating(e.Error);
-                    }
-                    else if (!e.Cancelled && UpdateCompleted != null)
-                        UpdateCompleted(e);
-                };
+                        updating = false;
+                        if (e.Error != null)
+                        {
+                            if (ErrorWithUpdating != null) ErrorWithUpdating(e.Error);
+                        }
+                        else if (!e.Cancelled && UpdateCompleted != null)
+                            UpdateCompleted(e);
+                    };
+                    handlersAdded = true;
+                }
                 updating = true;
                 deployment.UpdateAsync();
             }
             catch (Exception e)
             {
-                updating = false;
+                // a call that fails while an update runs leaves that update running
+                updating = wasUpdating;
                 if (ErrorWithUpdating != null) ErrorWithUpdating(e);
             }
         }

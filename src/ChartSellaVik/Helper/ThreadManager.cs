@@ -10,6 +10,7 @@ namespace ChartSellaVik.Helper
     {
         static List<Thread> threads = new List<Thread>();
         static List<System.ComponentModel.BackgroundWorker> workers = new List<System.ComponentModel.BackgroundWorker>();
+        static object threadsLock = new object();
 
         public static int CountThreads { get { return threads.Count; } }
 
@@ -17,10 +18,11 @@ namespace ChartSellaVik.Helper
         public delegate void NoParam();
         public static Thread RunThread(NoParam task)
         {
-            var t = new Thread(() => { task(); threads.Remove(Thread.CurrentThread); });
+            var t = new Thread(() => { task(); lock (threadsLock) threads.Remove(Thread.CurrentThread); });
             
             
-            threads.Add(t);
+            lock (threadsLock)
+                threads.Add(t);
             t.Start();
             
             return t;
@@ -42,7 +44,8 @@ namespace ChartSellaVik.Helper
         }
         public static void DeleteAbortedThreads()
         {
-            threads.RemoveAll(t => t.ThreadState == System.Threading.ThreadState.Aborted);
+            lock (threadsLock)
+                threads.RemoveAll(t => t.ThreadState == System.Threading.ThreadState.Aborted);
         }
         public static void Dispatch(System.Windows.Threading.DispatcherObject baseObject, NoParam task)
         {
@@ -51,8 +54,10 @@ namespace ChartSellaVik.Helper
 
         public static void AbortAllThreads()
         {
-           
-            foreach (Thread t in threads)
+            Thread[] running;
+            lock (threadsLock)
+                running = threads.ToArray();
+            foreach (Thread t in running)
             {
                 Debug.WriteLine("DEBUG ThreadManager.AbortAllThreads(): Aborting Thread " + t.Name);
                 t.Abort();
