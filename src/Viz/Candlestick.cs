@@ -425,7 +425,6 @@ namespace ChartSellaVik.Viz
 						{
 							last.High = Math.Max(prev.High, last.High);
 							last.Low = Math.Min(prev.Low, last.Low);
-							last.Close = last.Close;
 							last.Open = prev.Open;
 							this.FilteredPoints[this.FilteredPoints.Count - 1] = last;
 							this.FilteredPoints.RemoveAt(this.FilteredPoints.Count - 2);

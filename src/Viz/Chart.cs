@@ -65,8 +65,7 @@ namespace ChartSellaVik.Viz
         {
             get
             {
-                var window = this.Window;
-                return new LeftRight(window.Left, this.Window.Right);
+                return new LeftRight(this.Window.Left, this.Window.Right);
             }
             set
             {
@@ -238,8 +237,7 @@ namespace ChartSellaVik.Viz
             ResourceDictionary resources = new ResourceDictionary();
             resources.Source = new Uri(@"\Viz\ChartStyle.xaml", UriKind.Relative);
             this.Style = (System.Windows.Style)resources["defaultChartStyle"];
-            ControlTemplate template = (ControlTemplate)resources["defaultChartTemplate"];
-            Template = template;
+            Template = (ControlTemplate)resources["defaultChartTemplate"];
             ApplyTemplate();
         }
 

@@ -52,17 +52,16 @@ namespace ChartSellaVik.Viz
 				dc.DrawGeometry(null, pen, d);
 				{
 					double[] levels = { 0.50, 0.382, 0.618, 0.764, 0.236, 0.000, 1.000, 1.500, 2.000 };
-					foreach (var ll in levels)
+					foreach (var level in levels)
 					{
-						double l = ll;
-						double y = e.Y + (s.Y - e.Y) * l;
+						double y = e.Y + (s.Y - e.Y) * level;
 
 						d = new LineGeometry(ToScreen(new Point(e.X, y)), ToScreen(new Point(ParentChart.Window.Right, y)));
 						d.Freeze();
 						dc.DrawGeometry(null, pen2, d);
 
 						var text = new FormattedText(
-							String.Format("{0:0.00%}", l),
+							String.Format("{0:0.00%}", level),
 							Thread.CurrentThread.CurrentCulture,
 							FlowDirection.LeftToRight,
 							new Typeface("Serif"),

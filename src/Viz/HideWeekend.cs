@@ -25,7 +25,7 @@ namespace ChartSellaVik.Viz
 			if (input % 7 == 0 || ((input - 1) % 7 == 0))
 			    return double.NaN;
 
-            return input - 1 - Math.Floor(input / 7) - Math.Floor((input - 1) / (double)7);
+            return input - 1 - Math.Floor(input / 7) - Math.Floor((input - 1) / 7);
         }
 		
 		public static Point Compress(Point p)
@@ -54,8 +54,7 @@ namespace ChartSellaVik.Viz
 			else if ((input - 1) % 7 == 0)
 				input+=1;
 				
-			double result = input - 1 - Math.Floor(input / 7) - Math.Floor((input - 1) / (double)7);
-            return result;
+			return input - 1 - Math.Floor(input / 7) - Math.Floor((input - 1) / 7);
         }
 		
 		public static Point CompressUp(Point p)

@@ -10,7 +10,7 @@ namespace ChartSellaVik.Viz
         public Parent DataSource { get; set; }
         public object PointerDataSource()
         {
-            return (object)DataSource;
+            return DataSource;
         }
 
         public Func<Parent, IEnumerable<XType>> GetXArray { get; set; }

@@ -21,8 +21,8 @@ namespace ChartSellaVik.Viz
 		public Point Start { get { return HideWeekend.CompressUp(_Start); } set { _Start = value; _Start = HideWeekend.Expand(_Start); } }
 		public Point End { get { return HideWeekend.CompressUp(_End); } set { _End = value; _End = HideWeekend.Expand(_End); } }
 
-		public override double Left { get { Point d = Start; return Math.Min(d.X, End.X); } }
-		public override double Right { get { Point d = Start; return Math.Max(d.X, End.X); } }
+		public override double Left { get { return Math.Min(Start.X, End.X); } }
+		public override double Right { get { return Math.Max(Start.X, End.X); } }
 		private Point mousep;
 		/// <summary>
 		/// The constructor for this class
@@ -54,15 +54,13 @@ namespace ChartSellaVik.Viz
 		{
 			Max = double.MinValue;
 			Min = double.MaxValue;
-			Point d = Start;
-			if (d.X >= ParentChart.Window.Left)
+			if (Start.X >= ParentChart.Window.Left)
 				if (Start.X <= ParentChart.Window.Right)
 				{
 					Max = Math.Max(Max, Start.Y);
 					Min = Math.Min(Min, Start.Y);
 				}
-			Point d2 = End;
-			if (d2.X >= ParentChart.Window.Left)
+			if (End.X >= ParentChart.Window.Left)
 				if (End.X <= ParentChart.Window.Right)
 				{
 					Max = Math.Max(Max, End.Y);
@@ -78,10 +76,7 @@ namespace ChartSellaVik.Viz
 			FilterPoints();
 			if (DoStroke || DoHighlight)
 			{
-				Point d = Start;
-				Point End = this.End;
-
-				LineGeometry g = new LineGeometry(ToScreen(d), ToScreen(End));
+				LineGeometry g = new LineGeometry(ToScreen(Start), ToScreen(End));
 				g.Freeze();
 				Stroke.Freeze();
 				Pen pen = new Pen(Stroke, Thickness) { EndLineCap = PenLineCap.Round, StartLineCap = PenLineCap.Round };
