@@ -247,11 +247,11 @@ namespace ChartSellaVik.Viz
 			if (l_index == -1 || r_index == -1)
 				return;
 
-			double width = locate(this.DataSource.X(0) + (this.right - this.left));
-			double max = this.ParentChart.OrigWindow.Right - this.ParentChart.OrigWindow.Left;
+			double pointsPerWindow = locate(this.DataSource.X(0) + (this.right - this.left));
+			double screenWidth = this.ParentChart.OrigWindow.Right - this.ParentChart.OrigWindow.Left;
 			double hgap = 1;
-			if (Math.Ceiling(width / Math.Max(Math.Round(max / 6), 1)) > hgap)
-				hgap = Math.Ceiling(width / Math.Max(Math.Round(max / 6), 1));
+			if (Math.Ceiling(pointsPerWindow / Math.Max(Math.Round(screenWidth / 6), 1)) > hgap)
+				hgap = Math.Ceiling(pointsPerWindow / Math.Max(Math.Round(screenWidth / 6), 1));
 
 			int new_l_index = Math.Max(l_index - 1, 0);
 			int new_r_index = Math.Min(r_index + 1, DataSource.Count() - 1);
@@ -296,16 +296,16 @@ namespace ChartSellaVik.Viz
 			{
 				if (Mid >= DataSource.Count())
 					return DataSource.Count() - 1;
-				var dd = DataSource.X(Mid);
-				if (double.IsNaN(dd))
+				var midX = DataSource.X(Mid);
+				if (double.IsNaN(midX))
 					Mid++;
 				else
 				{
-					if (x > dd)
+					if (x > midX)
 						Low = Math.Max(Low + 1, Mid);
-					else if (x < dd)
+					else if (x < midX)
 						High = Math.Min(High - 1, Mid);
-					else if (x == dd || double.IsNaN(x))
+					else if (x == midX || double.IsNaN(x))
 						return Mid;
 
 					Mid = (Low + High) / 2;
@@ -551,29 +551,29 @@ namespace ChartSellaVik.Viz
 				var penDown = new Pen(pDownFill, 1);
 				penDown.Freeze();
 
-				var newPen1 = new Pen(Outline == null ? pUpFill : Outline, 1);
-				newPen1.Freeze();
-				var newPen2 = new Pen(Outline == null ? pDownFill : Outline, 1);
-				newPen2.Freeze();
+				var outlinePenUp = new Pen(Outline == null ? pUpFill : Outline, 1);
+				outlinePenUp.Freeze();
+				var outlinePenDown = new Pen(Outline == null ? pDownFill : Outline, 1);
+				outlinePenDown.Freeze();
 
 				foreach (OHLCPoint point in this.FilteredPoints)
 				{
 					bool up = point.Close > point.Open;
 					double height = Math.Abs(point.Close - point.Open);
 
-					var meBrush = up ? pUpFill : pDownFill;
-					var penUseThis = up ? penUp : penDown;
-					var penOldPen = up ? newPen1 : newPen2;
+					var bodyFill = up ? pUpFill : pDownFill;
+					var wickPen = up ? penUp : penDown;
+					var outlinePen = up ? outlinePenUp : outlinePenDown;
 
 					if (candleWidthTransformedGreaterThan3)
 					{
 						var lineGeometry = new LineGeometry(ToScreen(new Point(point.X, point.High)), ToScreen(new Point(point.X, Math.Max(point.Open, point.Close))));
 						lineGeometry.Freeze();
-						dc.DrawGeometry(null, penUseThis, lineGeometry);
+						dc.DrawGeometry(null, wickPen, lineGeometry);
 
 						lineGeometry = new LineGeometry(ToScreen(new Point(point.X, point.Low)), ToScreen(new Point(point.X, Math.Min(point.Open, point.Close))));
 						lineGeometry.Freeze();
-						dc.DrawGeometry(null, penUseThis, lineGeometry);
+						dc.DrawGeometry(null, wickPen, lineGeometry);
 
 						Rect rect;
 						if (up)
@@ -585,13 +585,13 @@ namespace ChartSellaVik.Viz
 
 						var rectangle = new RectangleGeometry(rect, 0, 0);
 						rectangle.Freeze();
-						dc.DrawGeometry(meBrush, penOldPen, rectangle);
+						dc.DrawGeometry(bodyFill, outlinePen, rectangle);
 					}
 					else
 					{
 						var lineGeometry = new LineGeometry(ToScreen(new Point(point.X, point.High)), ToScreen(new Point(point.X, point.Low)));
 						lineGeometry.Freeze();
-						dc.DrawGeometry(null, penUseThis, lineGeometry);
+						dc.DrawGeometry(null, wickPen, lineGeometry);
 					}
 				}
 			}

@@ -125,15 +125,15 @@ namespace ChartSellaVik.Viz
                 return;
             }
 
-            var subset = DataSource.X(0)+(right-left);
-            var tempi = locate(subset);
+            var firstWindowRight = DataSource.X(0)+(right-left);
+            var pointsPerWindow = locate(firstWindowRight);
 
 
             double width = ParentChart.OrigWindow.Right - ParentChart.OrigWindow.Left;
 
             double grid = 1;
-            if (Math.Ceiling(tempi / Math.Max(Math.Round(width / 6), 1)) > grid)
-                grid = Math.Ceiling(tempi / Math.Max(Math.Round(width / 6), 1));
+            if (Math.Ceiling(pointsPerWindow / Math.Max(Math.Round(width / 6), 1)) > grid)
+                grid = Math.Ceiling(pointsPerWindow / Math.Max(Math.Round(width / 6), 1));
 
             int start = Math.Max(i1 - 1, 0);
             int end = Math.Min(i2 + 1, DataSource.Count() - 1);
@@ -307,7 +307,7 @@ namespace ChartSellaVik.Viz
             }
         }
 
-        private void DrawLine2(DrawingContext dc)
+        private void DrawLineByTransform(DrawingContext dc)
         {
             if (IsFilteredData)
             {
