@@ -32,13 +32,13 @@ namespace ChartSellaVik.Viz
 				}
 
 
-				LineGeometry d = new LineGeometry(ToScreen(s), ToScreen(e));
-				d.Freeze();
+				LineGeometry line = new LineGeometry(ToScreen(s), ToScreen(e));
+				line.Freeze();
 				Stroke.Freeze();
 				Pen pen = new Pen(Stroke, Thickness) { EndLineCap = PenLineCap.Round, StartLineCap = PenLineCap.Round };
 				pen.Freeze();
 
-				Pen pen2 = new Pen(Stroke, Thickness) { EndLineCap = PenLineCap.Round, StartLineCap = PenLineCap.Round, DashStyle = DashStyles.Dash };
+				Pen dashPen = new Pen(Stroke, Thickness) { EndLineCap = PenLineCap.Round, StartLineCap = PenLineCap.Round, DashStyle = DashStyles.Dash };
 				pen.Freeze();
 
 				Pen penH;
@@ -46,19 +46,19 @@ namespace ChartSellaVik.Viz
 				{
 					penH = new Pen(HighlightColor, 4 * Thickness) { EndLineCap = PenLineCap.Round, StartLineCap = PenLineCap.Round };
 					penH.Freeze();
-					dc.DrawGeometry(null, penH, d);
+					dc.DrawGeometry(null, penH, line);
 				}
 
-				dc.DrawGeometry(null, pen, d);
+				dc.DrawGeometry(null, pen, line);
 				{
 					double[] levels = { 0.50, 0.382, 0.618, 0.764, 0.236, 0.000, 1.000, 1.500, 2.000 };
 					foreach (var level in levels)
 					{
 						double y = e.Y + (s.Y - e.Y) * level;
 
-						d = new LineGeometry(ToScreen(new Point(e.X, y)), ToScreen(new Point(ParentChart.Window.Right, y)));
-						d.Freeze();
-						dc.DrawGeometry(null, pen2, d);
+						line = new LineGeometry(ToScreen(new Point(e.X, y)), ToScreen(new Point(ParentChart.Window.Right, y)));
+						line.Freeze();
+						dc.DrawGeometry(null, dashPen, line);
 
 						var text = new FormattedText(
 							String.Format("{0:0.00%}", level),
@@ -68,11 +68,11 @@ namespace ChartSellaVik.Viz
 							12,
 							Stroke);
 
-						var tt = ParentChart.View.PointToScreen(new Point(e.X, y));
-						tt.X += 10;
-						tt.Y += 2;
+						var textOrigin = ParentChart.View.PointToScreen(new Point(e.X, y));
+						textOrigin.X += 10;
+						textOrigin.Y += 2;
 
-						dc.DrawText(text, tt);
+						dc.DrawText(text, textOrigin);
 					}
 
 					if (DoHighlight)

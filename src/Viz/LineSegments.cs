@@ -63,21 +63,21 @@ namespace ChartSellaVik.Viz
             Point a = ParentChart.PointToScreen(StartFilteredPoints[i]);
             Point b = ParentChart.PointToScreen(FilteredPoints[i]);
             double d = DistanceFromLine(pscreen, a, b);
-            int i_0 = i - 1;
-            int i_1 = i + 1;
-            if (i_0 != -1)
+            int prevIndex = i - 1;
+            int nextIndex = i + 1;
+            if (prevIndex != -1)
             {
-                Point a_0 = ParentChart.PointToScreen(StartFilteredPoints[i_0]);
-                Point b_0 = ParentChart.PointToScreen(FilteredPoints[i_0]);
-                d = Math.Min(DistanceFromLine(pscreen, a_0, b_0), d);
+                Point prevStart = ParentChart.PointToScreen(StartFilteredPoints[prevIndex]);
+                Point prevEnd = ParentChart.PointToScreen(FilteredPoints[prevIndex]);
+                d = Math.Min(DistanceFromLine(pscreen, prevStart, prevEnd), d);
             }
 
 
-            if (i_1 < FilteredPoints.Count)
+            if (nextIndex < FilteredPoints.Count)
             {
-                Point a_1 = ParentChart.PointToScreen(StartFilteredPoints[i_1]);
-                Point b_1 = ParentChart.PointToScreen(FilteredPoints[i_1]);
-                d = Math.Min(DistanceFromLine(pscreen, a_1, b_1), d);
+                Point nextStart = ParentChart.PointToScreen(StartFilteredPoints[nextIndex]);
+                Point nextEnd = ParentChart.PointToScreen(FilteredPoints[nextIndex]);
+                d = Math.Min(DistanceFromLine(pscreen, nextStart, nextEnd), d);
             }
                     
             return d;
@@ -133,11 +133,11 @@ namespace ChartSellaVik.Viz
                     };
                     pen.Freeze();
                     HighlightColor.Freeze();
-                    Pen penup = new Pen(HighlightColor, Thickness * 4)
+                    Pen highlightPen = new Pen(HighlightColor, Thickness * 4)
                     {
                         EndLineCap = PenLineCap.Round, StartLineCap = PenLineCap.Round
                     };
-                    penup.Freeze();
+                    highlightPen.Freeze();
 
                     for (int i = 0; i < FilteredPoints.Count; i++)
                     {
@@ -152,7 +152,7 @@ namespace ChartSellaVik.Viz
                             }
                             if (DoHighlight)
                             {
-                                dc.DrawGeometry(null, penup, lg);
+                                dc.DrawGeometry(null, highlightPen, lg);
                             }
                         }
                     }

@@ -153,15 +153,15 @@ namespace ChartSellaVik.Viz
 			else if (State == States.Line)
 			{
 				Point mouse = ParentChart.View.PointFromScreen(Mouse.GetPosition(ParentChart));
-				double dVector = mouse.X - mousep.X;
-				double dvvector = mouse.Y - mousep.Y;
+				double dx = mouse.X - mousep.X;
+				double dy = mouse.Y - mousep.Y;
 				Point mStart = Start;
-				mStart.X += dVector;
-				mStart.Y += dvvector;
+				mStart.X += dx;
+				mStart.Y += dy;
 				_Start = HideWeekend.Expand(mStart);
 				Point mEnd = End;
-				mEnd.X += dVector;
-				mEnd.Y += dvvector;
+				mEnd.X += dx;
+				mEnd.Y += dy;
 				_End = HideWeekend.Expand(mEnd);
 				mousep = mouse;
 			}

@@ -19,48 +19,48 @@ namespace ChartSellaVik.Viz.Figures
 			FilterPoints();
             if (DoStroke || DoHighlight || IsValidBrush(Fill))
             {
-                Point point, ipoint;
+                Point leftPoint, rightPoint;
 				
 				// to ensure there is always a bottom left and top right were talking about
 				if (End.X < Start.X)
 				{
-					point = ToScreen(End);
-					ipoint = ToScreen(Start);
+					leftPoint = ToScreen(End);
+					rightPoint = ToScreen(Start);
 				}
 				else
 				{
-					point = ToScreen(Start);
-					ipoint = ToScreen(End);	
+					leftPoint = ToScreen(Start);
+					rightPoint = ToScreen(End);	
 				}
 				
-				LineGeometry geo = new LineGeometry(point, ipoint);
+				LineGeometry geo = new LineGeometry(leftPoint, rightPoint);
                 geo.Freeze();
 				
-				Pen p = new Pen(Stroke, Thickness) { EndLineCap = PenLineCap.Round, StartLineCap = PenLineCap.Round };
-				p.Freeze();
+				Pen pen = new Pen(Stroke, Thickness) { EndLineCap = PenLineCap.Round, StartLineCap = PenLineCap.Round };
+				pen.Freeze();
 				Stroke.Freeze();
 				Fill.Freeze();
 				
                 if (DoHighlight)
                 {
-                    Pen p2 = new Pen(HighlightColor, Thickness * 2) { EndLineCap = PenLineCap.Round, StartLineCap = PenLineCap.Round };
-                    p2.Freeze();
+                    Pen highlightPen = new Pen(HighlightColor, Thickness * 2) { EndLineCap = PenLineCap.Round, StartLineCap = PenLineCap.Round };
+                    highlightPen.Freeze();
 
                     HighlightColor.Freeze();
 
-                    dc.DrawGeometry(null, p2, geo);
+                    dc.DrawGeometry(null, highlightPen, geo);
 
-                    dc.DrawEllipse(HighlightColor, p2, point, 5, 5);
-                    dc.DrawEllipse(HighlightColor, p2, ipoint, 5, 5);
+                    dc.DrawEllipse(HighlightColor, highlightPen, leftPoint, 5, 5);
+                    dc.DrawEllipse(HighlightColor, highlightPen, rightPoint, 5, 5);
                 }
 				
 				// actual rect
-				double h = Math.Abs(ipoint.Y - point.Y);
-				double w = Math.Abs(ipoint.X - point.X) ;
+				double h = Math.Abs(rightPoint.Y - leftPoint.Y);
+				double w = Math.Abs(rightPoint.X - leftPoint.X) ;
 				
-				Point p1 = new Point(Math.Min(point.X,ipoint.X), Math.Min(point.Y,ipoint.Y));	
+				Point topLeft = new Point(Math.Min(leftPoint.X,rightPoint.X), Math.Min(leftPoint.Y,rightPoint.Y));	
 							
-				dc.DrawRectangle(Fill, p, new Rect(p1.X,p1.Y,w,h));								
+				dc.DrawRectangle(Fill, pen, new Rect(topLeft.X,topLeft.Y,w,h));								
             }
         }
 	}
