@@ -98,9 +98,9 @@ namespace ChartSellaVik.Viz
             if (ParentChart.axisGrid.XTicks == null)
                 return;
 
-            Pen Pen = new Pen(ParentChart.axisGrid.TickBrush, 1);
-            Pen.Freeze();
-            dc.DrawLine(Pen, new Point(0, ActualHeight), new Point(ActualWidth, ActualHeight));
+            Pen pen = new Pen(ParentChart.axisGrid.TickBrush, 1);
+            pen.Freeze();
+            dc.DrawLine(pen, new Point(0, ActualHeight), new Point(ActualWidth, ActualHeight));
 
             String Text = "";
             DateTime Last = DateTime.MinValue;
@@ -146,17 +146,17 @@ namespace ChartSellaVik.Viz
 
                 Last = Date;
 
-                FormattedText Actual = new FormattedText(Text, System.Threading.Thread.CurrentThread.CurrentCulture, FlowDirection.LeftToRight, new Typeface("Serif"), textsize, ParentChart.axisGrid.TextBrush);
+                FormattedText formattedText = new FormattedText(Text, System.Threading.Thread.CurrentThread.CurrentCulture, FlowDirection.LeftToRight, new Typeface("Serif"), textsize, ParentChart.axisGrid.TextBrush);
 
-                dc.DrawText(Actual, new Point(x - Actual.Width / 2, ActualHeight - textsize - 2));
+                dc.DrawText(formattedText, new Point(x - formattedText.Width / 2, ActualHeight - textsize - 2));
             }
         }
 
         public double AverageLabelWidth()
         {
             // less than ideal, but...
-            FormattedText Actual = new FormattedText(" MMM dd ", System.Threading.Thread.CurrentThread.CurrentCulture, FlowDirection.LeftToRight, new Typeface("Serif"), textsize, null);
-            return Actual.Width;
+            FormattedText formattedText = new FormattedText(" MMM dd ", System.Threading.Thread.CurrentThread.CurrentCulture, FlowDirection.LeftToRight, new Typeface("Serif"), textsize, null);
+            return formattedText.Width;
         }
 
         void MouseMove(object sender, System.Windows.Input.MouseEventArgs e)
@@ -171,9 +171,9 @@ namespace ChartSellaVik.Viz
             String Text;
 
             Point input = e.GetPosition(this);
-            Point temp = matrix.PointFromScreen(new Point(input.X, 0));
+            Point chartPoint = matrix.PointFromScreen(new Point(input.X, 0));
 
-            x = temp.X;
+            x = chartPoint.X;
 
             Date = HideWeekend.ExpandToDateTime(x);
 

@@ -66,7 +66,7 @@ namespace ChartSellaVik.Viz
 
         #endregion
 
-        #region Feilds
+        #region Fields
 
         public Border MouseLabelBorder = new Border()
         {
@@ -107,19 +107,19 @@ namespace ChartSellaVik.Viz
         private void MouseMove(object sender, System.Windows.Input.MouseEventArgs e)
         {
             MouseLabelBorder.Visibility = System.Windows.Visibility.Visible;
-            double Temp = ParentChart.View.YFromScreen(e.GetPosition(this).Y);
+            double value = ParentChart.View.YFromScreen(e.GetPosition(this).Y);
             string LabelContent;
-            if (Math.Abs(Temp) >= 1e9)
+            if (Math.Abs(value) >= 1e9)
             {
-                LabelContent = string.Format(BillionFormat, Temp);
+                LabelContent = string.Format(BillionFormat, value);
             }
-            else if (Math.Abs(Temp) >= 1e6)
+            else if (Math.Abs(value) >= 1e6)
             {
-                LabelContent = string.Format(MillionFormat, Temp);
+                LabelContent = string.Format(MillionFormat, value);
             }
             else
             {
-                LabelContent = string.Format(NormalFormat, Temp);
+                LabelContent = string.Format(NormalFormat, value);
             }
 
             MouseLabel.Content = LabelContent;
@@ -170,7 +170,7 @@ namespace ChartSellaVik.Viz
             }
         }
 
-        #region Gylphyhrun
+        #region GlyphRun
 
         ///An alternative to the FormattedText object that can be used on a thread
         ///that is not the GUI thread. It assumes one glyph per character and does
