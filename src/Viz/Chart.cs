@@ -8,7 +8,7 @@ using System.Windows.Media;
 
 namespace ChartSellaVik.Viz
 {
-    [TemplatePart(Name = "PART_ChartBorder", Type = typeof(XAxis))]
+    [TemplatePart(Name = "PART_ChartBorder", Type = typeof(Border))]
     [TemplatePart(Name = "PART_LegendBox", Type = typeof(StackPanel))]
     [TemplatePart(Name = "PART_YAxis", Type = typeof(YAxis))]
     [TemplatePart(Name = "PART_XAxis", Type = typeof(XAxis))]
@@ -261,7 +261,7 @@ namespace ChartSellaVik.Viz
 
         protected override void OnRender(DrawingContext dc)
         {
-            LoadMatrx();
+            LoadMatrix();
             AdjustForWindowSize();
             AdjustForYRange();
             
@@ -272,7 +272,7 @@ namespace ChartSellaVik.Viz
             }
         }
 
-        private void LoadMatrx()
+        private void LoadMatrix()
         {
             if (!isMatrixInit)
             {
@@ -453,16 +453,16 @@ namespace ChartSellaVik.Viz
                 if (top == Double.MinValue || bottom == Double.MaxValue)
                     return;
 
-                var topangle = PointToScreen(new Point(0, top)).Y;
+                var topScreenY = PointToScreen(new Point(0, top)).Y;
 
-                View.Translate(0, -topangle);
-                topangle = PointToScreen(new Point(0, top)).Y;
+                View.Translate(0, -topScreenY);
+                topScreenY = PointToScreen(new Point(0, top)).Y;
 
-                var bottomangle = PointToScreen(new Point(0, bottom)).Y;
+                var bottomScreenY = PointToScreen(new Point(0, bottom)).Y;
 
-                if (Math.Round(topangle) != Math.Round(bottomangle))
+                if (Math.Round(topScreenY) != Math.Round(bottomScreenY))
                 {
-                    var yscalar = (Canvas.ActualHeight - Canvas.ActualHeight * 0.1) / bottomangle;
+                    var yscalar = (Canvas.ActualHeight - Canvas.ActualHeight * 0.1) / bottomScreenY;
                     View.Scale(1, yscalar);
                 }
 

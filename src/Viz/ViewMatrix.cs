@@ -23,7 +23,7 @@ namespace ChartSellaVik.Viz
         public XAxisLink XAxisLink { get; set; }
 
         /// <summary>
-        /// Converts screen point to relative location point using Clacule Matrix
+        /// Converts screen point to relative location point using the Transform
         /// </summary>
         /// <param name="point">   
         /// A point that is going to be changed according to Method passed
@@ -35,7 +35,7 @@ namespace ChartSellaVik.Viz
         }
 
         /// <summary>
-        /// Converts  relative location point to screen point using Clacule Matrix
+        /// Converts  relative location point to screen point using the Transform
         /// </summary>
         /// <param name="point">   
         /// A point that is going to be changed according to Method passed
@@ -102,8 +102,8 @@ namespace ChartSellaVik.Viz
             if (RestrictChart)
             {
                 var visibleRange = Parent.GetElementsLeftRight();
-                var isNaN = visibleRange.Left == double.MaxValue || visibleRange.Right == double.MinValue;
-                if (!isNaN)
+                var noRange = visibleRange.Left == double.MaxValue || visibleRange.Right == double.MinValue;
+                if (!noRange)
                 {
                     var left = PointToScreen(new Point(visibleRange.Left, 0)).X;
                     var right = PointToScreen(new Point(visibleRange.Right, 0)).X;
