@@ -42,7 +42,7 @@ namespace ChartSellaVik.Data.Indicator
             Y = new List<double>();
             last = false;
             double min = Math.Round(Asset.OHLC.Count * 0.1);
-            double step = (min - end) / (double)(Asset.OHLC.Count);
+            double step = (min - end) / Asset.OHLC.Count;
             for (int i = (int)min; i < Asset.OHLC.Count; i++)
             {
                 int lookback = (int)Math.Round(min - i * step);

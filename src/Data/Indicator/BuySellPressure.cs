@@ -75,11 +75,9 @@ namespace ChartSellaVik.Data.Indicator
                     buy += Volume(i) * a;
                     sell += Volume(i) * b;
                 }
-                double B = buy;
-                double S = sell;
 
-                Buy.Add(B);
-                Sell.Add(S);
+                Buy.Add(buy);
+                Sell.Add(sell);
                 X.Add(Time(j));
             }
         }

@@ -56,7 +56,7 @@ namespace ChartSellaVik.Data.Indicator
                 if (i == 1)
                     Y.Add(PV);
                 else
-                    Y.Add(((PV - Y.Last()) * (2d / ((double)Length + 1d))) + Y.Last());
+                    Y.Add(((PV - Y.Last()) * (2d / (Length + 1d))) + Y.Last());
 
                 X.Add(Time(i));
             }

@@ -60,8 +60,7 @@ namespace ChartSellaVik.Data.Indicator
 
         private double CalcError(double actual, double pred)
         {
-            var err = 1 - Math.Abs(actual - pred) / actual;
-            return err;
+            return 1 - Math.Abs(actual - pred) / actual;
         }
 
         private void CalculateBasic2()

@@ -49,10 +49,10 @@ namespace ChartSellaVik.Data.Indicator
             trAverage += Asset.OHLC.High(trSkip) - Asset.OHLC.Low(trSkip);
             for (int i = trSkip+1; i < k;i++)
             {
-                double? tr = High(i) - Low(i);
-                tr = Math.Max(tr.Value, Math.Abs(High(i) - Close(i - 1)));
-                tr = Math.Max(tr.Value, Math.Abs(Low(i) - Close(i - 1)));
-                trAverage += tr.Value;
+                double tr = High(i) - Low(i);
+                tr = Math.Max(tr, Math.Abs(High(i) - Close(i - 1)));
+                tr = Math.Max(tr, Math.Abs(Low(i) - Close(i - 1)));
+                trAverage += tr;
             }
             trAverage /= n;
             high.Add(ema.Last() + m * trAverage);
@@ -61,12 +61,11 @@ namespace ChartSellaVik.Data.Indicator
 
             for (int i = Math.Max(N,n); i < Asset.OHLC.Count; i++)
             {
-                var temp = (Close(i) - ema.Last()) * (2.0 / (N + 1.0)) + ema.Last();
-                ema.Add(temp);
-                double? tr = High(i) - Low(i);
-                tr = Math.Max(tr.Value, Math.Abs(High(i) - Close(i-1)));
-                tr = Math.Max(tr.Value, Math.Abs(Low(i) - Close(i-1)));
-                trAverage = ((trAverage * (n - 1)) + tr.Value) / n;
+                ema.Add((Close(i) - ema.Last()) * (2.0 / (N + 1.0)) + ema.Last());
+                double tr = High(i) - Low(i);
+                tr = Math.Max(tr, Math.Abs(High(i) - Close(i-1)));
+                tr = Math.Max(tr, Math.Abs(Low(i) - Close(i-1)));
+                trAverage = ((trAverage * (n - 1)) + tr) / n;
                 high.Add(ema.Last() + m * trAverage);
                 low.Add(ema.Last() - m * trAverage);
                 X.Add(Time(i));

@@ -9,7 +9,7 @@ using ChartSellaVik.Helper;
 
 namespace ChartSellaVik.Data.Indicator
 {
-  public class SwingForecaster : global::ChartSellaVik.Data.Indicator.Indicator
+  public class SwingForecaster : Indicator
   {
 
     #region State
@@ -104,12 +104,11 @@ namespace ChartSellaVik.Data.Indicator
       double subtraction = Math.Floor(ratio);
       double returnValue = subtraction;
       double difference = double.MaxValue;
-      foreach (double _fib in fib)
+      foreach (double level in fib)
       {
-        var innerfib = (double)_fib;
-        if (Math.Abs(ratio - (subtraction + innerfib)) < difference)
+        if (Math.Abs(ratio - (subtraction + level)) < difference)
         {
-          returnValue = subtraction + innerfib;
+          returnValue = subtraction + level;
           difference = Math.Abs(ratio - returnValue);
         }
       }
@@ -129,7 +128,7 @@ namespace ChartSellaVik.Data.Indicator
 
       PercentChange = new List<double>();
 
-      swings = new Swings((ChartSellaVik.Data.Asset)this.Asset, Period);
+      swings = new Swings(this.Asset, Period);
 
       double minRatio = double.MaxValue;
       double maxRatio = double.MinValue;
@@ -141,7 +140,7 @@ namespace ChartSellaVik.Data.Indicator
       double timeFromSwingToStart = 0;
       double numberOfSwings = 0;
 
-      int ONEPAST = (int)swings.Y.Count;
+      int ONEPAST = swings.Y.Count;
 
       if (Size >= ONEPAST - 2)
       {
