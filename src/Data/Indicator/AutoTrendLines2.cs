@@ -25,12 +25,11 @@ namespace ChartSellaVik.Data.Indicator
 			{
 				get
 				{
-					Point d = End;
-					return (d.Y - Start.Y)
+					return (End.Y - Start.Y)
 						/ (End.X - Start.X);
 				}
 			}
-			public double Length { get { Point a = Start; return Math.Sqrt(Math.Pow(a.X - End.X, 2) + Math.Pow(Start.Y - End.Y, 2)); } }
+			public double Length { get { return Math.Sqrt(Math.Pow(Start.X - End.X, 2) + Math.Pow(Start.Y - End.Y, 2)); } }
 			public static double Angle(Line a, Line b)
 			{
 				double m2 = Math.Min(a.Slope, b.Slope);
@@ -47,7 +46,7 @@ namespace ChartSellaVik.Data.Indicator
 		public List<Line> Resistance;
 		public List<Line> Support;
 
-		private AutoSwing fs;
+		private AutoSwing swings;
 
 		public class Candle
 		{
@@ -89,21 +88,21 @@ namespace ChartSellaVik.Data.Indicator
 			Resistance = new List<Line>();
 			Support = new List<Line>();
 
-			fs = new AutoSwing();
-			fs.end = 2;
-			fs.Load(Asset);
-			fs.Calculate();
+			swings = new AutoSwing();
+			swings.end = 2;
+			swings.Load(Asset);
+			swings.Calculate();
 
 			var pCandles = new List<Candle>();
-			for (int c = 0, i = 0; c < fs.X.Count; c++)
+			for (int c = 0, i = 0; c < swings.X.Count; c++)
 			{
-				while (i < OHLC.Count && fs.X[c] != OHLC.Time(i)) i++;
+				while (i < OHLC.Count && swings.X[c] != OHLC.Time(i)) i++;
 				pCandles.Add(new Candle(OHLC.Open(i), OHLC.High(i), OHLC.Low(i), OHLC.Close(i), OHLC.Time(i)));
 			}
 
 			int res = 1;//will start look at resistance
 			int sup = 1;//will start look at support
-			if (fs.Y[2] > fs.Y[1])
+			if (swings.Y[2] > swings.Y[1])
 				res = 2;
 			else
 				sup = 2;
@@ -119,35 +118,35 @@ namespace ChartSellaVik.Data.Indicator
 			ATR = ATR / (OHLC.Count - 1);
 
 			#region Resistance
-			for (int i = res; i < fs.Y.Count - 1; i += 2)
+			for (int i = res; i < swings.Y.Count - 1; i += 2)
 			{
-				var StartPoint = new Point(HideWeekend.Compress(fs.X[i]), fs.Y[i]);
-				for (int i2 = i + 2; i2 < fs.Y.Count - 1; i2 += 2)
+				var StartPoint = new Point(HideWeekend.Compress(swings.X[i]), swings.Y[i]);
+				for (int i2 = i + 2; i2 < swings.Y.Count - 1; i2 += 2)
 				{
-					var EndPoint = new Point(HideWeekend.Compress(fs.X[i2]), fs.Y[i2]);
+					var EndPoint = new Point(HideWeekend.Compress(swings.X[i2]), swings.Y[i2]);
 					var slope = (EndPoint.Y - StartPoint.Y) / (EndPoint.X - StartPoint.X);
 					Func<double, double> LineRes = (double x) => { return StartPoint.Y + slope * (x - StartPoint.X); };
 					Func<DateTime, double> LineTime = (DateTime x) => { return StartPoint.Y + slope * (HideWeekend.Compress(x) - StartPoint.X); };
-					bool HasConflict = true;
+					bool noConflict = true;
 
 					for (int c = i + 2; c < i2; c += 2)
-						if (Math.Max(pCandles[c].Close, pCandles[c].Open) > LineTime(fs.X[c]))
+						if (Math.Max(pCandles[c].Close, pCandles[c].Open) > LineTime(swings.X[c]))
 						{
-							HasConflict = false;
+							noConflict = false;
 							break;
 						}
 
-					if (HasConflict)
+					if (noConflict)
 					{
-						HasConflict = true;
-						for (int c = i2 + 2; c < fs.Y.Count - 1; c += 2)
+						noConflict = true;
+						for (int c = i2 + 2; c < swings.Y.Count - 1; c += 2)
 							if (Math.Max(pCandles[c].Close, pCandles[c].Open)
-								> LineTime(fs.X[c]))
+								> LineTime(swings.X[c]))
 							{
-								HasConflict = false;
+								noConflict = false;
 								break;
 							}
-						if (HasConflict)
+						if (noConflict)
 						{
 							EndPoint.X = (HideWeekend.Compress(OHLC.Time(OHLC.Count - 1)));
 							EndPoint.Y = (LineRes(EndPoint.X));
@@ -168,40 +167,40 @@ namespace ChartSellaVik.Data.Indicator
 			}
 			#endregion
 			#region Support
-			for (int i = sup; i < fs.Y.Count - 1; i += 2)
+			for (int i = sup; i < swings.Y.Count - 1; i += 2)
 			{
-				var StartPoint = new Point(HideWeekend.Compress(fs.X[i]), fs.Y[i]);
-				for (int i2 = i + 2; i2 < fs.Y.Count - 1; i2 += 2)
+				var StartPoint = new Point(HideWeekend.Compress(swings.X[i]), swings.Y[i]);
+				for (int i2 = i + 2; i2 < swings.Y.Count - 1; i2 += 2)
 				{
-					var EndPoint = new Point(HideWeekend.Compress(fs.X[i2]), fs.Y[i2]);
+					var EndPoint = new Point(HideWeekend.Compress(swings.X[i2]), swings.Y[i2]);
 					var slope = (EndPoint.Y - StartPoint.Y) / (EndPoint.X - StartPoint.X);
 					Func<double, double> LineRes = (double x) => { return StartPoint.Y + slope * (x - StartPoint.X); };
 					Func<DateTime, double> LineTime = (DateTime x) => { return StartPoint.Y + slope * (HideWeekend.Compress(x) - StartPoint.X); };
-					bool HasConflict = true;
+					bool noConflict = true;
 
 					for (int c = i + 2; c < i2; c += 2)
-						if (Math.Min(pCandles[c].Close, pCandles[c].Open) < LineTime(fs.X[c]))
+						if (Math.Min(pCandles[c].Close, pCandles[c].Open) < LineTime(swings.X[c]))
 						{
-							HasConflict = false;
+							noConflict = false;
 							break;
 						}
 
-					if (HasConflict)
+					if (noConflict)
 					{
-						HasConflict = true;
-						for (int c = i2 + 1; c < fs.Y.Count - 1; c ++)
+						noConflict = true;
+						for (int c = i2 + 1; c < swings.Y.Count - 1; c ++)
 						{
-							bool zz = Math.Min(pCandles[c].Close, pCandles[c].Open)
-								< LineTime(fs.X[c]);
-							Debug.WriteLine(fs.X[i].ToString() + " " + zz);
+							bool belowLine = Math.Min(pCandles[c].Close, pCandles[c].Open)
+								< LineTime(swings.X[c]);
+							Debug.WriteLine(swings.X[i].ToString() + " " + belowLine);
 							if (Math.Min(pCandles[c].Close, pCandles[c].Open)
-								< LineTime(fs.X[c]))
+								< LineTime(swings.X[c]))
 							{
-								HasConflict = false;
+								noConflict = false;
 								break;
 							}
 						}
-						if (HasConflict)
+						if (noConflict)
 						{
 							EndPoint.X = (HideWeekend.Compress(OHLC.Time(OHLC.Count - 1)));
 							EndPoint.Y = LineRes(EndPoint.X);
@@ -262,51 +261,49 @@ namespace ChartSellaVik.Data.Indicator
 					if (i != i2)
 						SupportIntersections.Add(Line.Angle(Support[i], Support[i2]), new int[] { i, i2 });
 
-			int cc = Resistance.Count;
+			int remaining = Resistance.Count;
 			for (int i = ResistanceIntersections.Count - 1; i >= 0; i--)
 			{
 				int l1 = ResistanceIntersections.Lines[i][0];
 				int l2 = ResistanceIntersections.Lines[i][1];
 				if (!Resistance[l1].HasConflict
 					&& !Resistance[l2].HasConflict
-					&& cc > 4 && RemoveOne(Resistance, l1, l2))
-					cc--;
+					&& remaining > 4 && RemoveOne(Resistance, l1, l2))
+					remaining--;
 			}
-			cc = Support.Count;
+			remaining = Support.Count;
 			for (int i = SupportIntersections.Count - 1; i >= 0; i--)
 			{
 				int l1 = SupportIntersections.Lines[i][0];
 				int l2 = SupportIntersections.Lines[i][1];
 				if (Support[l1].ConflictIndex.Count <= 0
 					&& Support[l2].ConflictIndex.Count <= 0
-					&& cc > 4 && RemoveOne(Support, l1, l2))
-					cc--;
+					&& remaining > 4 && RemoveOne(Support, l1, l2))
+					remaining--;
 			}
 		}
 
-		private bool RemoveOne(List<Line> dic, int a, int b)
+		private bool RemoveOne(List<Line> lines, int a, int b)
 		{
-			Point d1 = dic[a].Start;
-			if (d1.X < dic[b].Start.X)
+			if (lines[a].Start.X < lines[b].Start.X)
 			{
-				dic[b].ConflictIndex.Add(a);
+				lines[b].ConflictIndex.Add(a);
 				return true;
 			}
-			Point d2 = dic[b].Start;
-			if (d2.X < dic[a].Start.X)
+			if (lines[b].Start.X < lines[a].Start.X)
 			{
-				dic[a].ConflictIndex.Add(b);
+				lines[a].ConflictIndex.Add(b);
 				return true;
 			}
 
-			if (dic[b].Length < dic[a].Length)
+			if (lines[b].Length < lines[a].Length)
 			{
-				dic[b].ConflictIndex.Add(a);
+				lines[b].ConflictIndex.Add(a);
 				return true;
 			}
-			if (dic[a].Length < dic[b].Length)
+			if (lines[a].Length < lines[b].Length)
 			{
-				dic[a].ConflictIndex.Add(b);
+				lines[a].ConflictIndex.Add(b);
 				return true;
 			}
 
