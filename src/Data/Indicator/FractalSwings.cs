@@ -54,23 +54,23 @@ namespace ChartSellaVik.Data.Indicator
                 for (int j = i - Sensitivity; j < i; ++j)
                     LL = Math.Min(LL, Low(j));
 
-                bool isSwingHelp = High(i) > HH ||
+                bool isSwingHigh = High(i) > HH ||
                     (last == false && Y.Count > 1 && High(i) > Y[Y.Count - 2]);
                 bool isSwingLow = Low(i) < LL ||
                     (last == true && Y.Count > 1 && Low(i) < Y[Y.Count - 2]);
 
-                if (isSwingHelp)
+                if (isSwingHigh)
                     if (isSwingLow)
                     {
                         if (last == true)
                             isSwingLow = false;
                         if (last == false)
-                            isSwingHelp = false;
+                            isSwingHigh = false;
 
                     }
 
 
-                if (isSwingHelp)
+                if (isSwingHigh)
                 {
                     if (Y.Count == 0 || last == false)
                     {

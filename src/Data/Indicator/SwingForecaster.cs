@@ -177,8 +177,8 @@ namespace ChartSellaVik.Data.Indicator
           }
           else
           {
-            DateTime diff = swings.X.Last();
-            DateTime newEnd = DateTime.FromOADate(diff.ToOADate() + (timeFromSwingToStart / numberOfSwings));
+            DateTime lastSwing = swings.X.Last();
+            DateTime newEnd = DateTime.FromOADate(lastSwing.ToOADate() + (timeFromSwingToStart / numberOfSwings));
             newEnd = DateTime.FromOADate(Math.Max(newEnd.ToOADate(), this.Asset.OHLC.Time(this.Asset.OHLC.Count-1).ToOADate()));
             Xf.Add(newEnd);
             Yf.Add(predict);

@@ -59,8 +59,8 @@ namespace ChartSellaVik.Data.Indicator
             X.Add(Asset.OHLC.Time(0));
             Y.Add(Asset.OHLC.Close(0));
 
-            int Per = (int)Info.NumParam[0].Value;
-            double Per1 = .01 * Per;
+            int sensitivity = (int)Info.NumParam[0].Value;
+            double reversalFraction = .01 * sensitivity;
 
             bool up = true;
             
@@ -76,7 +76,7 @@ namespace ChartSellaVik.Data.Indicator
                         newhigh = true;
                     }
 
-                    if (Y[Y.Count - 1] - Asset.OHLC.Low(i) >= (Y[Y.Count - 1] * Per1))
+                    if (Y[Y.Count - 1] - Asset.OHLC.Low(i) >= (Y[Y.Count - 1] * reversalFraction))
                     {
                         newlow = true;
                     }
@@ -88,13 +88,13 @@ namespace ChartSellaVik.Data.Indicator
                         newlow = true;
                     }
 
-                    if (Asset.OHLC.High(i) - Y[Y.Count - 1] >= (Y[Y.Count - 1] * Per1))
+                    if (Asset.OHLC.High(i) - Y[Y.Count - 1] >= (Y[Y.Count - 1] * reversalFraction))
                     {
                         newhigh = true;
                     }
                 }
 
-                if (newhigh && newlow != false)
+                if (newhigh && newlow)
                 {
                     //Outside Bar
                     if (up)
