@@ -109,24 +109,24 @@ namespace ChartSellaVik.Data.Indicator
                 else
                     tr_y.Add((TR + (tr_y.Last()) * (length - 1)) / length);
 
-                double temp1 = High(i) - High(i - 1);
-                double temp2 = Low(i - 1) - Low(i);
+                double upMove = High(i) - High(i - 1);
+                double downMove = Low(i - 1) - Low(i);
 
                 // DMI+ & DMI-
-                if (temp1 < 0 && temp2 < 0 || temp1 == temp2)
+                if (upMove < 0 && downMove < 0 || upMove == downMove)
                 {
                     dmipos_y.Add(0);
                     dmineg_y.Add(0);
                 }
-                else if (temp1 > temp2)
+                else if (upMove > downMove)
                 {
-                    dmipos_y.Add(temp1);
+                    dmipos_y.Add(upMove);
                     dmineg_y.Add(0);
                 }
-                else if (temp1 < temp2)
+                else if (upMove < downMove)
                 {
                     dmipos_y.Add(0);
-                    dmineg_y.Add(temp2);
+                    dmineg_y.Add(downMove);
                 }
 
                 //smoooth dmi+/-
@@ -140,9 +140,9 @@ namespace ChartSellaVik.Data.Indicator
                 dipos_y.Add(100 * dmipos_y.Last() / tr_y.Last());
                 dineg_y.Add(100 * dmineg_y.Last() / tr_y.Last());
 
-                double tempdx = 100 * Math.Abs(dipos_y.Last() - dineg_y.Last()) / (dipos_y.Last() + dineg_y.Last());
+                double dx = 100 * Math.Abs(dipos_y.Last() - dineg_y.Last()) / (dipos_y.Last() + dineg_y.Last());
 
-                dx_y.Add(tempdx);
+                dx_y.Add(dx);
 
                 if (!double.IsNaN(dx_y.Last()))
                 {

@@ -70,10 +70,10 @@ namespace ChartSellaVik.Data.Indicator
                 double buy = 0; double sell = 0;
                 for (int i = j - per + 1; i <= j; i++)
                 {
-                    double a = Math.Max(High(i) - Open(i), High(i) - Close(i - 1));
-                    double b = Math.Max(Open(i) - Low(i), Close(i - 1) - Low(i));
-                    buy += Volume(i) * a;
-                    sell += Volume(i) * b;
+                    double buyRange = Math.Max(High(i) - Open(i), High(i) - Close(i - 1));
+                    double sellRange = Math.Max(Open(i) - Low(i), Close(i - 1) - Low(i));
+                    buy += Volume(i) * buyRange;
+                    sell += Volume(i) * sellRange;
                 }
 
                 Buy.Add(buy);

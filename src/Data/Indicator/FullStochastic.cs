@@ -55,23 +55,23 @@ namespace ChartSellaVik.Data.Indicator
                 K.Add(topN == bottomN ? 50 : (Asset.OHLC.Close(i) - bottomN) / (topN - bottomN) * 100);
                 if (K.Count >= k)
                 {
-                    double witnessK = 0;
+                    double smoothedK = 0;
                     for (int j = K.Count-k; j < K.Count; j++)
                     {
-                        witnessK += K[j];
+                        smoothedK += K[j];
                     }
-                    witnessK /= k;
-                    Ks.Add(witnessK);
+                    smoothedK /= k;
+                    Ks.Add(smoothedK);
                 }
                 if (Ks.Count >= p)
                 {
-                    double witnessP = 0;
+                    double smoothedD = 0;
                     for (int j = Ks.Count - p; j < Ks.Count; j++)
                     {
-                        witnessP += Ks[j];
+                        smoothedD += Ks[j];
                     }
-                    witnessP /= p;
-                    D.Add(witnessP);
+                    smoothedD /= p;
+                    D.Add(smoothedD);
                     X.Add(Asset.OHLC.Time(i));
                 }
             }

@@ -51,16 +51,16 @@ namespace ChartSellaVik.Data.Indicator
             {
                 for (int i = Period - 1; i < Asset.OHLC.Count; i++)
                 {
-                    double volumediff = 0;
+                    double priceVolumeSum = 0;
                     double volume_sum = 0;
                     for (int j = 0; j < Period; j++)
                     {
                         double typicalPrice = (High(i - j) + Low(i - j) + Close(i - j)) / 3.0;
-                        volumediff += typicalPrice * Volume(i - j);
+                        priceVolumeSum += typicalPrice * Volume(i - j);
                         volume_sum += Volume(i - j);
 
                     }
-                    double vwap = volumediff / volume_sum;
+                    double vwap = priceVolumeSum / volume_sum;
                     X.Add(Time(i));
                     Y.Add(vwap);
                 }

@@ -31,23 +31,23 @@ namespace ChartSellaVik.Data.Indicator
             X = new List<DateTime>();
             Y = new List<double>();
             Signal = new List<double>();
-            int period1 = (int)Info.NumParam[0].Value;
-            int period2 = (int)Info.NumParam[1].Value;
+            int period = (int)Info.NumParam[0].Value;
+            int signalPeriod = (int)Info.NumParam[1].Value;
 
             double ema1 = Close(0);
             double ema2 = Close(0);
             double ema3 = Close(0);
-            double lastTrix = Close(0);
+            double prevEma3 = Close(0);
             double signalEMA = 0;
             double trix = 0;
             for (int i = 1; i < Asset.OHLC.Count; ++i)
             {
-                lastTrix = ema3;
-                ema1 = (Close(i) - ema1) * (2.0 / (period1 + 1.0)) + ema1;
-                ema2 = (ema1 - ema2) * (2.0 / (period1 + 1.0)) + ema2;
-                ema3 = (ema2 - ema3) * (2.0 / (period1 + 1.0)) + ema3;
-                trix = (ema3 - lastTrix) / lastTrix;
-                signalEMA = (trix - signalEMA) * (2.0 / (period2 + 1.0)) + signalEMA;
+                prevEma3 = ema3;
+                ema1 = (Close(i) - ema1) * (2.0 / (period + 1.0)) + ema1;
+                ema2 = (ema1 - ema2) * (2.0 / (period + 1.0)) + ema2;
+                ema3 = (ema2 - ema3) * (2.0 / (period + 1.0)) + ema3;
+                trix = (ema3 - prevEma3) / prevEma3;
+                signalEMA = (trix - signalEMA) * (2.0 / (signalPeriod + 1.0)) + signalEMA;
                 if (i > 1)
                 {
                     X.Add(Time(i));
