@@ -129,8 +129,8 @@ namespace ChartSellaVik.Data.Indicator
                 }
                 else
                 {
-                    double AverageTicks = totalTimeSpan.TotalMilliseconds / cT;
-                    Time.Add(AddMilliseconds(Asset.OHLC.Time(Asset.OHLC.Count - 1), AverageTicks));
+                    double AverageMilliseconds = totalTimeSpan.TotalMilliseconds / cT;
+                    Time.Add(AddMilliseconds(Asset.OHLC.Time(Asset.OHLC.Count - 1), AverageMilliseconds));
                 }
 
             }
@@ -209,8 +209,8 @@ namespace ChartSellaVik.Data.Indicator
                 }
                 else
                 {
-                    double AverageTicks = totalTimeSpan.TotalMilliseconds / cT;
-                    Time.Add(AddMilliseconds(ha.xTime[ha.xTime.Count-1], AverageTicks));
+                    double AverageMilliseconds = totalTimeSpan.TotalMilliseconds / cT;
+                    Time.Add(AddMilliseconds(ha.xTime[ha.xTime.Count-1], AverageMilliseconds));
                 }
 
             }

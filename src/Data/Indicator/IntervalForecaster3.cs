@@ -202,8 +202,8 @@ namespace ChartSellaVik.Data.Indicator
 
         private void CalculateBasic()
         {
-            NLMS meanranti = new NLMS();
-            NLMS rangeranti = new NLMS();
+            NLMS meanPredictor = new NLMS();
+            NLMS rangePredictor = new NLMS();
             NLMS open = new NLMS();
             NLMS close = new NLMS();
 
@@ -278,8 +278,8 @@ namespace ChartSellaVik.Data.Indicator
                         }
 
                         // Eval the inputs and add the last to them
-                        double me = meanranti.Evaluate(meinp);
-                        double ra = rangeranti.Evaluate(rainp);
+                        double me = meanPredictor.Evaluate(meinp);
+                        double ra = rangePredictor.Evaluate(rainp);
                         open.Evaluate(opinp);
                         double cl = close.Evaluate(clinp);
 
@@ -317,8 +317,8 @@ namespace ChartSellaVik.Data.Indicator
 
 
                         // Train those bastards
-                        meanranti.Train(meinp, ((High(i + 1) + Low(i + 1)) / 2));
-                        rangeranti.Train(rainp, ((High(i + 1) - Low(i + 1)) / 2));
+                        meanPredictor.Train(meinp, ((High(i + 1) + Low(i + 1)) / 2));
+                        rangePredictor.Train(rainp, ((High(i + 1) - Low(i + 1)) / 2));
                         temp = (Open(i + 1) - Low(i + 1)) / (High(i + 1) - Low(i + 1));
                         open.Train(opinp, MyMath.IsFinite(temp) ? temp : 0);
                         temp = (Close(i + 1) - Low(i + 1)) / (High(i + 1) - Low(i + 1));
@@ -340,7 +340,7 @@ namespace ChartSellaVik.Data.Indicator
             Info.TextOutput[0].Value = string.Format("{0:0.#%}", ErrorSum / ErrorCount);
 
             Debug.WriteLine(Period + " " + Error);
-            Debug.WriteLine(meanranti.w.Min() + " " + meanranti.w.Average() + " " + meanranti.w.Max() + " " + meanranti.w.Last());
+            Debug.WriteLine(meanPredictor.w.Min() + " " + meanPredictor.w.Average() + " " + meanPredictor.w.Max() + " " + meanPredictor.w.Last());
         }
         private DateTime AddDays(DateTime start, int days)
         {
