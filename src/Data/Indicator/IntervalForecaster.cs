@@ -60,8 +60,7 @@ namespace ChartSellaVik.Data.Indicator
 
         private double CalcError(double actual, double pred)
         {
-            var err = 1 - Math.Abs(actual - pred) / actual;
-            return err;
+            return 1 - Math.Abs(actual - pred) / actual;
         }
 
         private void CalculateBasic2()
@@ -130,8 +129,8 @@ namespace ChartSellaVik.Data.Indicator
                 }
                 else
                 {
-                    double AverageTicks = totalTimeSpan.TotalMilliseconds / cT;
-                    Time.Add(AddMilliseconds(Asset.OHLC.Time(Asset.OHLC.Count - 1), AverageTicks));
+                    double AverageMilliseconds = totalTimeSpan.TotalMilliseconds / cT;
+                    Time.Add(AddMilliseconds(Asset.OHLC.Time(Asset.OHLC.Count - 1), AverageMilliseconds));
                 }
 
             }
@@ -210,8 +209,8 @@ namespace ChartSellaVik.Data.Indicator
                 }
                 else
                 {
-                    double AverageTicks = totalTimeSpan.TotalMilliseconds / cT;
-                    Time.Add(AddMilliseconds(ha.xTime[ha.xTime.Count-1], AverageTicks));
+                    double AverageMilliseconds = totalTimeSpan.TotalMilliseconds / cT;
+                    Time.Add(AddMilliseconds(ha.xTime[ha.xTime.Count-1], AverageMilliseconds));
                 }
 
             }
