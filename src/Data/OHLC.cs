@@ -29,13 +29,13 @@ namespace ChartSellaVik.Data
             rHigh = new List<double>(), rLow = new List<double>(), rVolume = new List<double>();
 
         public List<DateTime> rTime = new List<DateTime>();
-        public object Tag1;
+        public object Tag;
         private double CountSame;
         public double PercentEmptyCandles
         {
             get
             {
-                return CountSame / (double)rClose.Count;
+                return CountSame / rClose.Count;
             }
         }
 
@@ -172,16 +172,16 @@ namespace ChartSellaVik.Data
         {
             // Make sure 10% of volume bars have some value
 
-            double vol = 0;
+            double withVolume = 0;
             foreach (double v in vVolume)
             {
                 if (v > 0)
                 {
-                    vol++;
+                    withVolume++;
                 }
             }
 
-            if (vol / vVolume.Count < .1) // 10 percent
+            if (withVolume / vVolume.Count < .1) // 10 percent
             {
                 return false;
             }
@@ -233,26 +233,26 @@ namespace ChartSellaVik.Data
                 sr = new StreamReader(file);
 
                 string
-                    writeLine,
+                    dataLine,
                     line = sr.ReadLine();
 
                 // Parse header.
                 if (line != null)
                 {
-                    string[] l = line.ToLowerInvariant().Split(new char[] { ',', ';', '\t' });
+                    string[] header = line.ToLowerInvariant().Split(new char[] { ',', ';', '\t' });
 
                     // Get the column indexes of the data in the file.
-                    for (int j = 0; j < l.Length; j++)
+                    for (int j = 0; j < header.Length; j++)
                     {
-                        if (l[j] == "date") di = j;
-                        if (l[j] == "time") ti = j;
-                        if (l[j] == "open") opi = j;
-                        if (l[j] == "close") cli = j;
-                        if (l[j] == "high") hi = j;
-                        if (l[j] == "low") li = j;
-                        if (l[j] == "max") hi = j;
-                        if (l[j] == "min") li = j;
-                        if (l[j] == "volume") vi = j;
+                        if (header[j] == "date") di = j;
+                        if (header[j] == "time") ti = j;
+                        if (header[j] == "open") opi = j;
+                        if (header[j] == "close") cli = j;
+                        if (header[j] == "high") hi = j;
+                        if (header[j] == "low") li = j;
+                        if (header[j] == "max") hi = j;
+                        if (header[j] == "min") li = j;
+                        if (header[j] == "volume") vi = j;
                     }
 
                     if (di == -1 ||
@@ -260,10 +260,10 @@ namespace ChartSellaVik.Data
                     {
                         throw new Exception();
                     }
-                    while ((writeLine = sr.ReadLine()) != null)
+                    while ((dataLine = sr.ReadLine()) != null)
                     {
-                        string[] parts = writeLine.Split(new char[] { ',', ';', '\t' });
-                        if (parts.Length < l.Length) continue;
+                        string[] parts = dataLine.Split(new char[] { ',', ';', '\t' });
+                        if (parts.Length < header.Length) continue;
                         bool fail = false;
                         DateTime date = DateTime.Now;
 
@@ -301,16 +301,16 @@ namespace ChartSellaVik.Data
                             {
                                 double
                                     op = close,
-                                    hightn = close,
+                                    high = close,
                                     lo = close,
                                     volumn = 0;
 
                                 if (opi != -1) double.TryParse(parts[opi], out op);
-                                if (hi != -1) double.TryParse(parts[hi], out hightn);
+                                if (hi != -1) double.TryParse(parts[hi], out high);
                                 if (li != -1) double.TryParse(parts[li], out lo);
                                 if (vi != -1) double.TryParse(parts[vi], out volumn);
 
-                                o.Add(close, op, hightn, lo, volumn, date);
+                                o.Add(close, op, high, lo, volumn, date);
                             }
                         }
                     }
