@@ -298,15 +298,15 @@ namespace ChartSellaVik.Data
             OHLC = new OHLC();
         }
 
-        public void UpdateFromOther(Asset n)
+        public void UpdateFromOther(Asset other)
         {
-            Symbol = n.Symbol;
-            Name = n.Name;
-            LastPrice = n.LastPrice;
-            Exchange = n.Exchange;
-            LastSyncWithServer = n.LastSyncWithServer;
-            PreviousClose = n.PreviousClose;
-            LastHistoricalServerUpdateDate = n.LastHistoricalServerUpdateDate;
+            Symbol = other.Symbol;
+            Name = other.Name;
+            LastPrice = other.LastPrice;
+            Exchange = other.Exchange;
+            LastSyncWithServer = other.LastSyncWithServer;
+            PreviousClose = other.PreviousClose;
+            LastHistoricalServerUpdateDate = other.LastHistoricalServerUpdateDate;
         }
 
 

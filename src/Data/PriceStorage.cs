@@ -391,11 +391,11 @@ namespace ChartSellaVik.Data
             }
             asset.OHLC.RefreshPeriod();
         }
-        public static void AddHistoricalToDatabase(Asset asset, double Open, double Close, double High, double Low, double Volume, DateTime _DateTime)
+        public static void AddHistoricalToDatabase(Asset asset, double Open, double Close, double High, double Low, double Volume, DateTime Date)
         {
             Database.Query q = new Database.Query();
             q.SQL = string.Format(CultureInfo.InvariantCulture, "INSERT INTO {0}(D, O, H, L, C, V) VALUES (?, {1}, {2}, {3}, {4}, {5}) ;", HistoricalTable(asset), Open, High, Low, Close, Volume);
-            q.AddTimeParam("D", _DateTime);
+            q.AddTimeParam("D", Date);
             try
             {
                 q.ExecuteNonQuery();
@@ -408,7 +408,7 @@ namespace ChartSellaVik.Data
                     q = new Database.Query();
                     q.SQL = string.Format(CultureInfo.InvariantCulture, "UPDATE {0} set O={1}, H={2}, L={3}, C={4}, V={5} where D=?;",
                         HistoricalTable(asset), Open, High, Low, Close, Volume);
-                    q.AddTimeParam("D", _DateTime);
+                    q.AddTimeParam("D", Date);
                     q.ExecuteNonQuery();
                 }
                 catch { }
