@@ -13,33 +13,31 @@ namespace ChartSellaVik.Data.Search
 		public static string EncodeTo64(string toEncode)
 		{
 			byte[] toEncodeAsBytes = System.Text.Encoding.UTF8.GetBytes(toEncode);
-			string returnValue = System.Convert.ToBase64String(toEncodeAsBytes);
-			return returnValue;
+			return System.Convert.ToBase64String(toEncodeAsBytes);
 		}
 
 		#endregion
 
 		protected override void SearchFunction(object sender, DoWorkEventArgs e)
 		{
-			BackgroundWorker bgw = sender as BackgroundWorker;
+			BackgroundWorker worker = sender as BackgroundWorker;
 			string url = "http://www.search-service.example/data/access/search.php?query={0}";
 			string b64 = EncodeTo64(lastQuery);
 			url = String.Format(url, Uri.EscapeDataString(b64));            
 
 			Debug.WriteLine("URL: " + url);
 			
-			if (bgw.CancellationPending)
+			if (worker.CancellationPending)
 			{
 				e.Cancel = true;
 				return;
 			}
 							
-			WebReturn webReturn = new WebReturn();
-			webReturn = SellaVik.LoopGetStringFromServer(url);
+			WebReturn webReturn = SellaVik.LoopGetStringFromServer(url);
             
 			Debug.WriteLine("Server Response:\n" + webReturn.Return);
 			
-			if (bgw.CancellationPending)
+			if (worker.CancellationPending)
 			{
 				e.Cancel = true;
 				return;
@@ -58,17 +56,17 @@ namespace ChartSellaVik.Data.Search
 				return;
 			}
 			
-			List<Asset> r = SellaVik.AssetsFromServerResponse(webReturn.Return);
+			List<Asset> assets = SellaVik.AssetsFromServerResponse(webReturn.Return);
 			
-            if (bgw.CancellationPending)
+            if (worker.CancellationPending)
 			{
 				e.Cancel = true;
 				return;
 			}
 			
-			Debug.WriteLine("Retrieved: " + r.Count);
+			Debug.WriteLine("Retrieved: " + assets.Count);
 			
-			e.Result = new SearchResults() { Assets = r, Status = SearchStatus.OK };
+			e.Result = new SearchResults() { Assets = assets, Status = SearchStatus.OK };
 		}
 	}
 }
