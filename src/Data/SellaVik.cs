@@ -115,9 +115,8 @@ namespace ChartSellaVik.Data
 
         public static bool NeedUpdating(Asset asset)
         {
-            Dictionary<string, DateTime> dates = lastUpdate;
             DateTime date;
-            return asset.Exchange != null && dates.TryGetValue(asset.Exchange, out date) && date > asset.LastSyncWithServer;
+            return asset.Exchange != null && lastUpdate.TryGetValue(asset.Exchange, out date) && date > asset.LastSyncWithServer;
         }
         #endregion
 
