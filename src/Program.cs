@@ -17,7 +17,7 @@ namespace ChartSellaVik
         #region Definitions
         public static string AppFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SellaVik") + "/";
         public static string DisplayName = "Chart SellaVik" + '\u2122';
-        public static string names = "Chart SellaVik";
+        public static string AssemblyName = "Chart SellaVik";
         static int[] lastassets = new int[] { };
 
         public static string children_url = "http://www.vendor.example/wp-content/plugins/payments/cchildren.php";

@@ -447,7 +447,7 @@ namespace ChartSellaVik.GUI
 
       System.Windows.Media.Imaging.BitmapImage logo = new System.Windows.Media.Imaging.BitmapImage();
       logo.BeginInit();
-      logo.UriSource = new Uri("pack://application:,,,/"+Program.names+";component/Images/delete.png");
+      logo.UriSource = new Uri("pack://application:,,,/"+Program.AssemblyName+";component/Images/delete.png");
       logo.EndInit();
 
       Image image = new Image() { Stretch = Stretch.Uniform, Source = logo };
