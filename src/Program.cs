@@ -331,9 +331,9 @@ namespace ChartSellaVik
                     }
                 }
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                Debug.WriteLine("There was an error: "+e1.Message);
+                Debug.WriteLine("There was an error: "+ex.Message);
             }
             
         }
@@ -387,13 +387,13 @@ namespace ChartSellaVik
             remove
             {
                 DownloadErrorEventHandler handler = downloadError;
-                DownloadErrorEventHandler obj;
+                DownloadErrorEventHandler d;
                 do
                 {
-                    obj = handler;
+                    d = handler;
                     handler = Interlocked.CompareExchange(
-                        ref downloadError, (DownloadErrorEventHandler)Delegate.Remove(obj, value), obj);
-                } while (handler != obj);
+                        ref downloadError, (DownloadErrorEventHandler)Delegate.Remove(d, value), d);
+                } while (handler != d);
             }
         }
        
