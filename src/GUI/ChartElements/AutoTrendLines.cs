@@ -63,7 +63,7 @@ namespace ChartSellaVik.GUI.ChartElements
             for (int i = sCount - 1 - 1; i >= 1; i--)
             {
                 
-                CreateResistance(i);
+                CreateSupportAndResistance(i);
                
             }
 
@@ -126,10 +126,10 @@ namespace ChartSellaVik.GUI.ChartElements
             }
             return contextmenu;
         }
-        private void CreateResistance(int Index)
+        private void CreateSupportAndResistance(int Index)
         {
-            bool foundSupport = false;
             bool foundResistance = false;
+            bool foundSupport = false;
             bool ypc = swings.Y[Index] > swings.Y[Index - 1];
             bool ync = swings.Y[Index] < swings.Y[Index - 1];
             // check support and resistance
@@ -139,7 +139,7 @@ namespace ChartSellaVik.GUI.ChartElements
                 bool yni = swings.Y[i] < swings.Y[i - 1];
 
 
-                if (!foundSupport)
+                if (!foundResistance)
                 {
                     if (ypi)
                     {
@@ -204,12 +204,12 @@ namespace ChartSellaVik.GUI.ChartElements
                                 tl.Thickness = 2;
                                 bin.Add(tl);
                                 highBin.Add(tl);
-                                foundSupport = true;
+                                foundResistance = true;
                             }
                         }
                     }
                 }
-                if (!foundResistance)
+                if (!foundSupport)
                 {
                     // look for support
 
@@ -277,7 +277,7 @@ namespace ChartSellaVik.GUI.ChartElements
                                 tl.Thickness = 2;
                                 bin.Add(tl);
                                 lowBin.Add(tl);
-                                foundResistance = true;
+                                foundSupport = true;
                             }
                         }
                     }
