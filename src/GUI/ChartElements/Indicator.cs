@@ -367,10 +367,10 @@ namespace ChartSellaVik.GUI.ChartElements
                             if (area.Name != "")
                                 name = area.Name + " " + name;
                             CircleColorPicker colorPicker = contextmenu.AddColorPicker(name);
-                            bool runonce1 = true;
+                            bool runonce = true;
                             this.Loaded += new System.Windows.RoutedEventHandler(delegate(object A, System.Windows.RoutedEventArgs B)
                             {
-                                if (runonce1)
+                                if (runonce)
                                 {
                                     contextmenu.Loaded += new System.Windows.RoutedEventHandler(delegate(object L, System.Windows.RoutedEventArgs N)
                                     {
@@ -382,7 +382,7 @@ namespace ChartSellaVik.GUI.ChartElements
                                         areaobject.UpFill = colorPicker.GetBrush();
                                         areaobject.InvalidateVisual();
                                     });
-                                    runonce1 = false;
+                                    runonce = false;
                                 }
                             });
                         }
@@ -396,10 +396,10 @@ namespace ChartSellaVik.GUI.ChartElements
                             if (area.Name != "")
                                 name = area.Name + " " + name;
                             CircleColorPicker colorPicker = contextmenu.AddColorPicker(name);
-                            bool runonce1 = true;
+                            bool runonce = true;
                             this.Loaded += new System.Windows.RoutedEventHandler(delegate(object A, System.Windows.RoutedEventArgs B)
                             {
-                                if (runonce1)
+                                if (runonce)
                                 {
                                     contextmenu.Loaded += new System.Windows.RoutedEventHandler(delegate(object L, System.Windows.RoutedEventArgs N)
                                     {
@@ -411,7 +411,7 @@ namespace ChartSellaVik.GUI.ChartElements
                                         areaobject.DownFill = colorPicker.GetBrush();
                                         areaobject.InvalidateVisual();
                                     });
-                                    runonce1 = false;
+                                    runonce = false;
                                 }
                             });
                         }
@@ -432,10 +432,10 @@ namespace ChartSellaVik.GUI.ChartElements
 							if (area.Name != "")
                                 name = area.Name + " " + name;
                             CircleColorPicker colorPicker = contextmenu.AddColorPicker(name);
-                            bool runonce1 = true;
+                            bool runonce = true;
                             this.Loaded += new System.Windows.RoutedEventHandler(delegate(object A, System.Windows.RoutedEventArgs B)
                             {
-                                if (runonce1)
+                                if (runonce)
                                 {
                                     contextmenu.Loaded += new System.Windows.RoutedEventHandler(delegate(object L, System.Windows.RoutedEventArgs N)
                                     {
@@ -447,7 +447,7 @@ namespace ChartSellaVik.GUI.ChartElements
                                         areaobject.Fill = colorPicker.GetBrush();
                                         areaobject.InvalidateVisual();
                                     });
-                                    runonce1 = false;
+                                    runonce = false;
                                 }
                             });
                         }
