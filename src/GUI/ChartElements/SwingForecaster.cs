@@ -71,19 +71,19 @@ namespace ChartSellaVik.GUI.ChartElements
 
                 contextmenu.AddSeparator();
                 {
-                    TextBox tb2 = contextmenu.AddText();
-                    tb2.TextAlignment = TextAlignment.Center;
-                    tb2.Text = "This tool forecasts the price level of the next swing.\nThe last forecast assumes that the present swing has finished.";
+                    TextBox tb = contextmenu.AddText();
+                    tb.TextAlignment = TextAlignment.Center;
+                    tb.Text = "This tool forecasts the price level of the next swing.\nThe last forecast assumes that the present swing has finished.";
                 }
                 contextmenu.AddSeparator();
                 {
                     Slider s = contextmenu.AddSlider("Sensitivity", 1.0, 20.0, 1.0);
                     s.Value = forecaster.Period;
 
-                    TextBox tb2 = contextmenu.AddText();
-                    tb2.TextAlignment = TextAlignment.Center;
-                    tb2.Height = 0.0;
-                    tb2.Text = "";
+                    TextBox tb = contextmenu.AddText();
+                    tb.TextAlignment = TextAlignment.Center;
+                    tb.Height = 0.0;
+                    tb.Text = "";
 
 
                     contextmenu.AddSeparator();
@@ -94,17 +94,17 @@ namespace ChartSellaVik.GUI.ChartElements
                     {
                         forecaster.Period = (int)s.Value;
                         
-                            sz();
+                            BaseSourceChanged();
                             SetExtraText();
                             if (forecaster.Yf.Count <= 5)
                             {
-                                tb2.Height = double.NaN;
-                                tb2.Text = "There isn't enough prices to make a good forecast.";
+                                tb.Height = double.NaN;
+                                tb.Text = "There isn't enough prices to make a good forecast.";
                             }
                             else
                             {
-                                tb2.Height = 0.0;
-                                tb2.Text = "";
+                                tb.Height = 0.0;
+                                tb.Text = "";
                             }
                         
                     };
@@ -144,7 +144,7 @@ namespace ChartSellaVik.GUI.ChartElements
             forecaster.FindBest();
             base.SourceChanged();
         }
-        private void sz()
+        private void BaseSourceChanged()
         {
             base.SourceChanged();
         }
