@@ -16,10 +16,10 @@ namespace ChartSellaVik.Helper
         {
             int threadid = Thread.CurrentThread.ManagedThreadId;
             MethodBase method = new StackTrace().GetFrame(1).GetMethod();
-            string idon = String.Format("DEBUG ({0}) {1}.{2}:\t{3}", threadid, method.DeclaringType.Name, method.Name, text.ToString());
+            string line = String.Format("DEBUG ({0}) {1}.{2}:\t{3}", threadid, method.DeclaringType.Name, method.Name, text.ToString());
 
             lock (outputLock)
-                output += idon + "\n";
+                output += line + "\n";
         }
 
         public class DebugWindow : Window
