@@ -30,15 +30,15 @@ namespace ChartSellaVik.Helper
 
             ChartSellaVik.Helper.Debug.WriteLine(servername + " " + serverport);
 
-            MyProxy2 proxy;
+            Proxy proxy;
 
             bool doProxy = !servername.Contains("sellavik.com");
             ChartSellaVik.Helper.Debug.WriteLine("doProxy: " + doProxy);
 
             if (doProxy)
-                proxy = new MyProxy2(servername, serverport);
+                proxy = new Proxy(servername, serverport);
             else
-                proxy = new MyProxy2();
+                proxy = new Proxy();
 
 
             proxy.BypassProxyOnLocal = false;
@@ -51,11 +51,11 @@ namespace ChartSellaVik.Helper
         {
             Setup();
             if (Username() == "" && Password() == "")
-                (WebRequest.DefaultWebProxy as MyProxy2).CredentialsHERE = CredentialCache.DefaultCredentials;
+                (WebRequest.DefaultWebProxy as Proxy).CredentialsHERE = CredentialCache.DefaultCredentials;
             else
             {
                 ChartSellaVik.Helper.Debug.WriteLine(Username() + " : ********");
-                (WebRequest.DefaultWebProxy as MyProxy2).CredentialsHERE = new NetworkCredential(Username(), Password());
+                (WebRequest.DefaultWebProxy as Proxy).CredentialsHERE = new NetworkCredential(Username(), Password());
             }
         }
         public static void SetCredentials(string username, string password)
@@ -98,9 +98,9 @@ namespace ChartSellaVik.Helper
                 return result;
             }
 
-            public new string DownloadString(string text)
+            public new string DownloadString(string address)
             {
-                return base.DownloadString(text);
+                return base.DownloadString(address);
             }
         }
         public static WebDownload CreateWC()
@@ -114,16 +114,16 @@ namespace ChartSellaVik.Helper
         }
 
 
-        public class MyProxy2 : IWebProxy
+        public class Proxy : IWebProxy
         {
             private WebProxy proxy;
 
-            public MyProxy2()
+            public Proxy()
             {
                 proxy = new WebProxy();
             }
 
-            public MyProxy2(string serverName, int port)
+            public Proxy(string serverName, int port)
             {
                 proxy = new WebProxy(serverName, port);
 
