@@ -17,7 +17,7 @@ namespace ChartSellaVik
         #region Definitions
         public static string AppFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SellaVik") + "/";
         public static string DisplayName = "Chart SellaVik" + '\u2122';
-        public static string names = "Chart SellaVik";
+        public static string AssemblyName = "Chart SellaVik";
         static int[] lastassets = new int[] { };
 
         public static string children_url = "http://www.vendor.example/wp-content/plugins/payments/cchildren.php";
@@ -331,9 +331,9 @@ namespace ChartSellaVik
                     }
                 }
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                Debug.WriteLine("There was an error: "+e1.Message);
+                Debug.WriteLine("There was an error: "+ex.Message);
             }
             
         }
@@ -387,13 +387,13 @@ namespace ChartSellaVik
             remove
             {
                 DownloadErrorEventHandler handler = downloadError;
-                DownloadErrorEventHandler obj;
+                DownloadErrorEventHandler d;
                 do
                 {
-                    obj = handler;
+                    d = handler;
                     handler = Interlocked.CompareExchange(
-                        ref downloadError, (DownloadErrorEventHandler)Delegate.Remove(obj, value), obj);
-                } while (handler != obj);
+                        ref downloadError, (DownloadErrorEventHandler)Delegate.Remove(d, value), d);
+                } while (handler != d);
             }
         }
        
