@@ -17,8 +17,8 @@ namespace ChartSellaVik.GUI
 
         bool _isDown;
         int index;
-        AssetPreviewBox s;
-        AssetPreviewBoxFiller sf = new AssetPreviewBoxFiller();
+        AssetPreviewBox dragged;
+        AssetPreviewBoxFiller filler = new AssetPreviewBoxFiller();
         double mx;
         double my;
         Thickness oldMargin;
@@ -37,27 +37,27 @@ namespace ChartSellaVik.GUI
         {
             if (e.LeftButton == MouseButtonState.Pressed && e.Source != Bin && e.Source is AssetPreviewBox)
             {
-                this.s = (AssetPreviewBox) e.Source;
+                this.dragged = (AssetPreviewBox) e.Source;
 
-                double Width = s.ActualWidth;
-                double Height = s.ActualHeight;
+                double Width = dragged.ActualWidth;
+                double Height = dragged.ActualHeight;
 
-                mx = e.GetPosition(s).X;
-                my = e.GetPosition(s).Y;
-                oldMargin = s.Margin;
+                mx = e.GetPosition(dragged).X;
+                my = e.GetPosition(dragged).Y;
+                oldMargin = dragged.Margin;
 
-                index = Bin.Children.IndexOf(s);
+                index = Bin.Children.IndexOf(dragged);
                 Bin.Children.RemoveAt(index);
-                Bin.Children.Insert(index, sf);
+                Bin.Children.Insert(index, filler);
 
-                s.Opacity = .5;
-                s.Width = Width;
-                s.Height = Height;
-                s.HorizontalAlignment = HorizontalAlignment.Left;
-                s.VerticalAlignment = VerticalAlignment.Top;
-                s.Margin = new Thickness(e.GetPosition(ControlGrid).X-mx, e.GetPosition(ControlGrid).Y-my, 0, 0);
-                Grid.SetRowSpan(s, 3);
-                ControlGrid.Children.Add(s);
+                dragged.Opacity = .5;
+                dragged.Width = Width;
+                dragged.Height = Height;
+                dragged.HorizontalAlignment = HorizontalAlignment.Left;
+                dragged.VerticalAlignment = VerticalAlignment.Top;
+                dragged.Margin = new Thickness(e.GetPosition(ControlGrid).X-mx, e.GetPosition(ControlGrid).Y-my, 0, 0);
+                Grid.SetRowSpan(dragged, 3);
+                ControlGrid.Children.Add(dragged);
 
                 _isDown = true;
             }
@@ -70,7 +70,7 @@ namespace ChartSellaVik.GUI
             {
                 if (e.LeftButton == MouseButtonState.Pressed)
                 {
-                    s.Margin = new Thickness(s.Margin.Left, e.GetPosition(ControlGrid).Y - my, 0, 0);
+                    dragged.Margin = new Thickness(dragged.Margin.Left, e.GetPosition(ControlGrid).Y - my, 0, 0);
 
                     foreach (UIElement a in Bin.Children)
                     {
@@ -84,8 +84,8 @@ namespace ChartSellaVik.GUI
                                 int index = Bin.Children.IndexOf(a);
                                 if (index == this.index) break;
 
-                                Bin.Children.Remove(sf);
-                                Bin.Children.Insert(index, sf);
+                                Bin.Children.Remove(filler);
+                                Bin.Children.Insert(index, filler);
                                 this.index = index;
                                 break;
                             }
@@ -95,31 +95,31 @@ namespace ChartSellaVik.GUI
                 }
                 else
                 {
-                    Drop_ChartSellaVik();
+                    DropDragged();
                 }
             }
         }
 
-        private void Drop_ChartSellaVik()
+        private void DropDragged()
         {
             if (_isDown)
             {
-                Bin.Children.Remove(sf);
-                ControlGrid.Children.Remove(s);
+                Bin.Children.Remove(filler);
+                ControlGrid.Children.Remove(dragged);
 
-                s.ClearValue(MarginProperty);
-                s.ClearValue(HeightProperty);
-                s.ClearValue(WidthProperty);
-                s.ClearValue(HorizontalAlignmentProperty);
-                s.ClearValue(VerticalAlignmentProperty);
+                dragged.ClearValue(MarginProperty);
+                dragged.ClearValue(HeightProperty);
+                dragged.ClearValue(WidthProperty);
+                dragged.ClearValue(HorizontalAlignmentProperty);
+                dragged.ClearValue(VerticalAlignmentProperty);
 
-                s.Margin = oldMargin;
-                s.Opacity = 1;
+                dragged.Margin = oldMargin;
+                dragged.Opacity = 1;
 
-                Bin.Children.Insert(index, s);
+                Bin.Children.Insert(index, dragged);
 
-                Program.AssetList.Remove(s.asset);
-                Program.AssetList.Insert(index, s.asset);
+                Program.AssetList.Remove(dragged.asset);
+                Program.AssetList.Insert(index, dragged.asset);
 
                 _isDown = false;
             }
@@ -127,12 +127,12 @@ namespace ChartSellaVik.GUI
 
         private void sp_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            Drop_ChartSellaVik();
+            DropDragged();
         }
 
         private void Bin_MouseLeave(object sender, MouseEventArgs e)
         {
-            Drop_ChartSellaVik();
+            DropDragged();
         }
 
         #endregion //Reorder Assets

@@ -44,7 +44,7 @@ namespace ChartSellaVik.GUI
             this.InitializeComponent();
             this.QuickStats.Content = "";
             this.SplashScreen = ss;
-            this.ChartSellaVikBin1.SearchBox.OnSearchComplete += new SearchScreen.SearchCompleteHandler(this.SearchComplete);
+            this.AssetBin.SearchBox.OnSearchComplete += new SearchScreen.SearchCompleteHandler(this.SearchComplete);
             base.Title = Program.DisplayName;
         }
 
@@ -179,8 +179,8 @@ namespace ChartSellaVik.GUI
                 Asset asset = Program.AssetFromCSV(file);
                 Program.AssetList.Add(asset);
                 AssetPreviewBox box = new AssetPreviewBox(asset, this);
-                this.ChartSellaVikBin1.Bin.Children.Add(box);
-                this.ChartSellaVikBin1.scrollViewer.ScrollToBottom();
+                this.AssetBin.Bin.Children.Add(box);
+                this.AssetBin.scrollViewer.ScrollToBottom();
                 box.SetState(AssetPreviewBox.States.Active);
                 this.AssetProfile.SetAsset(asset);
                 return true;
@@ -265,17 +265,17 @@ namespace ChartSellaVik.GUI
 
         public void RemoveAsset(AssetPreviewBox apb)
         {
-            this.ChartSellaVikBin1.Remove(apb);
+            this.AssetBin.Remove(apb);
             Program.AssetList.Remove(apb.asset);
             if (this.AssetProfile.Asset == apb.asset)
             {
-                if (this.ChartSellaVikBin1.Bin.Children.Count == 0)
+                if (this.AssetBin.Bin.Children.Count == 0)
                 {
                     this.AssetProfile.SetState(AssetProfile.States.Empty);
                 }
                 else
                 {
-                    this.AssetProfile.SetAsset((this.ChartSellaVikBin1.Bin.Children[0] as AssetPreviewBox).asset);
+                    this.AssetProfile.SetAsset((this.AssetBin.Bin.Children[0] as AssetPreviewBox).asset);
                 }
             }
             this.StartScreen();
@@ -294,8 +294,8 @@ namespace ChartSellaVik.GUI
                 PriceStorage.UpdateQuote(asset);
                 Program.AssetList.Add(asset);
                 AssetPreviewBox box = new AssetPreviewBox(asset, this);
-                this.ChartSellaVikBin1.Add(box);
-                this.ChartSellaVikBin1.scrollViewer.ScrollToBottom();
+                this.AssetBin.Add(box);
+                this.AssetBin.scrollViewer.ScrollToBottom();
                 
                 ThreadManager.RunThread(() => {
                     Thread.CurrentThread.Name = "MainWindow.SearchComplete Loading asset data";
@@ -314,7 +314,7 @@ namespace ChartSellaVik.GUI
                         ThreadManager.Dispatch(this, () =>
                         {
                             RemoveAsset(box);
-                            AssetPreviewBox toremove = ChartSellaVikBin1.Find(asset.Symbol);
+                            AssetPreviewBox toremove = AssetBin.Find(asset.Symbol);
                             if (toremove != null)
                             {
                                 RemoveAsset(toremove);
@@ -476,7 +476,7 @@ namespace ChartSellaVik.GUI
             foreach (Asset asset in Program.AssetList)
             {
                 AssetPreviewBox box = new AssetPreviewBox(asset, this);
-                this.ChartSellaVikBin1.Add(box);
+                this.AssetBin.Add(box);
             }
             if ((this.AssetProfile.Asset == null) && (Program.AssetList.Count != 0))
             {
