@@ -68,10 +68,10 @@ namespace ChartSellaVik.GUI
 
         private void ChangeTheme()
         {
-            string uriString = "GlassTheme";
+            string themeName = "GlassTheme";
             if (this.IsDarkTheme)
             {
-                uriString = "PlainTheme";
+                themeName = "PlainTheme";
                 this.ThemeButton.Content = "Dark Theme";
                 this.IsDarkTheme = false;
             }
@@ -80,7 +80,7 @@ namespace ChartSellaVik.GUI
                 this.ThemeButton.Content = "Plain Theme";
                 this.IsDarkTheme = true;
             }
-            ResourceDictionary dictionary = (ResourceDictionary)Application.LoadComponent(new Uri(@"GUI\Themes\" + uriString + ".xaml", UriKind.Relative));
+            ResourceDictionary dictionary = (ResourceDictionary)Application.LoadComponent(new Uri(@"GUI\Themes\" + themeName + ".xaml", UriKind.Relative));
             if (base.Resources.MergedDictionaries.Count > 1)
             {
                 ResourceDictionary item = base.Resources.MergedDictionaries[0];
@@ -283,10 +283,10 @@ namespace ChartSellaVik.GUI
 
         private void SearchComplete(object sender, Asset asset)
         {
-            Asset asset2 = Program.AlreadyGot(asset);
-            if (asset2 != null)
+            Asset existing = Program.AlreadyGot(asset);
+            if (existing != null)
             {
-                this.AssetProfile.SetAsset(asset2);
+                this.AssetProfile.SetAsset(existing);
                 this.StartScreen();
             }
             else
@@ -359,17 +359,15 @@ namespace ChartSellaVik.GUI
         {
             if (Program.AssetList.Count == 0)
             {
-                ThreadManager.NoParam method = delegate {
+                ThreadManager.Dispatch(this, delegate {
                     this.GetStarted.Visibility = Visibility.Visible;
-                };
-                ThreadManager.Dispatch(this, method);
+                });
             }
             else
             {
-                ThreadManager.NoParam param2 = delegate {
+                ThreadManager.Dispatch(this, delegate {
                     this.GetStarted.Visibility = Visibility.Hidden;
-                };
-                ThreadManager.Dispatch(this, param2);
+                });
             }
         }
         private void ShowStartScreenMessageAdmin()
