@@ -63,11 +63,11 @@ namespace ChartSellaVik.GUI
         }
 
         public delegate void ColorUpdatedEventHandler();
-        ColorUpdatedEventHandler onClose = delegate() { };
+        ColorUpdatedEventHandler onColorUpdated = delegate() { };
         public event ColorUpdatedEventHandler ColorUpdated
         {
-            add { onClose += value; }
-            remove { onClose -= value; }
+            add { onColorUpdated += value; }
+            remove { onColorUpdated -= value; }
         }
 
         /// <summary>
@@ -95,12 +95,11 @@ namespace ChartSellaVik.GUI
             if (OpacitySlider.Value == 0) return Brushes.Transparent;
             if (State == States.Gradient)
             {
-                LinearGradientBrush b = new LinearGradientBrush(Color, Colors.Transparent, new Point(0, 0), new Point(0, 1));
-                return b;
+                return new LinearGradientBrush(Color, Colors.Transparent, new Point(0, 0), new Point(0, 1));
             }
             else
             {
-                return new SolidColorBrush(Color); ;
+                return new SolidColorBrush(Color);
             }
         }
 
@@ -124,9 +123,9 @@ namespace ChartSellaVik.GUI
             {
                 var cs = (b as SolidColorBrush);
                 var Alpha = (double)cs.Color.A;
-                var Brushtrans = (double) cs.Opacity * 256;
-                var Alphaq = (double) Math.Min(Alpha, Brushtrans);
-                SetColor(cs.Color, Alphaq);
+                var Brushtrans = cs.Opacity * 256;
+                var effectiveAlpha = Math.Min(Alpha, Brushtrans);
+                SetColor(cs.Color, effectiveAlpha);
                
                 SetState(States.Solid, false);
             }
@@ -135,9 +134,9 @@ namespace ChartSellaVik.GUI
                 var cs = (b as LinearGradientBrush);
                
                 var Alpha = (double) cs.GradientStops[0].Color.A;
-                var Brushtrans =(double) cs.Opacity *256;
-                var Math = (double) System.Math.Min(Alpha, Brushtrans);
-                SetColor(cs.GradientStops[0].Color, Math);
+                var Brushtrans = cs.Opacity *256;
+                var effectiveAlpha = Math.Min(Alpha, Brushtrans);
+                SetColor(cs.GradientStops[0].Color, effectiveAlpha);
                 SetState(States.Gradient, false);
             }
             else
@@ -173,7 +172,7 @@ namespace ChartSellaVik.GUI
                 (Picker.Source as BitmapSource).CopyPixels(new Int32Rect((int)(Mouse.GetPosition(Picker)).X, (int)(Mouse.GetPosition(Picker)).Y, 1, 1), picked, 4, 0);
                 pixels = picked;
                 onChange();
-                onClose();
+                onColorUpdated();
             }
             catch (Exception)
             {
@@ -185,7 +184,7 @@ namespace ChartSellaVik.GUI
         {
             if (sendFeedback)
             {
-                onClose();
+                onColorUpdated();
             }
         }
 
@@ -219,7 +218,7 @@ namespace ChartSellaVik.GUI
 
             onChange();
 
-            if (OpacitySlider.IsMouseOver) onClose();
+            if (OpacitySlider.IsMouseOver) onColorUpdated();
         }
 
         private void GradientCheckBox_Click(object sender, RoutedEventArgs e)
