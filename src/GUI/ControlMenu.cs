@@ -140,11 +140,10 @@ namespace ChartSellaVik.GUI
       
       Sslider.Value = double.MaxValue;
 
-      TextBox Stext = new TextBox();
-      Stext.HorizontalContentAlignment = HorizontalAlignment.Left;
-      Stext.Text = string.Format("{0:,0.##}", Sslider.Value);
+      TextBox tb = new TextBox();
+      tb.HorizontalContentAlignment = HorizontalAlignment.Left;
+      tb.Text = string.Format("{0:,0.##}", Sslider.Value);
 
-      TextBox tb = Stext;
       tb.Tag = new double[] { min, max, (frequency == Math.Round(frequency) ? 1 : 0)};
 
       tb.PreviewTextInput += textBox1_PreviewTextInput;
@@ -357,16 +356,16 @@ namespace ChartSellaVik.GUI
 
       if (stroke)
       {
-        CircleColorPicker stroke_slider2 = AddColorPicker("Color");
+        CircleColorPicker stroke_picker = AddColorPicker("Color");
 
         bool runonce1 = true;
         line.Loaded += delegate(object a, RoutedEventArgs b) {
           if (runonce1)
           {
-            stroke_slider2.SetBrush(line.Stroke);
-            stroke_slider2.GUIColorUpdated += () =>
+            stroke_picker.SetBrush(line.Stroke);
+            stroke_picker.GUIColorUpdated += () =>
             {
-              line.Stroke = stroke_slider2.GetBrush();
+              line.Stroke = stroke_picker.GetBrush();
               line.InvalidateVisual();
             };
             runonce1 = false;
@@ -380,16 +379,16 @@ namespace ChartSellaVik.GUI
       }
       if (fill)
       {
-        CircleColorPicker fill_slider2 = AddColorPicker("Fill");
+        CircleColorPicker fill_picker = AddColorPicker("Fill");
 
         bool runonce2 = true;
         line.Loaded += delegate(object a, RoutedEventArgs b) {
           if (runonce2)
           {
-            fill_slider2.SetBrush(line.Fill);
-            fill_slider2.GUIColorUpdated += () =>
+            fill_picker.SetBrush(line.Fill);
+            fill_picker.GUIColorUpdated += () =>
             {
-              line.Fill = fill_slider2.GetBrush();
+              line.Fill = fill_picker.GetBrush();
               line.InvalidateVisual();
             };
             runonce2 = false;
@@ -417,22 +416,22 @@ namespace ChartSellaVik.GUI
         };
 
       AddSeparator();
-      CircleColorPicker stroke_slider = AddColorPicker("Color");
-      stroke_slider.SetBrush(figure.Stroke);
-      stroke_slider.GUIColorUpdated += () =>
+      CircleColorPicker stroke_picker = AddColorPicker("Color");
+      stroke_picker.SetBrush(figure.Stroke);
+      stroke_picker.GUIColorUpdated += () =>
         {
-          figure.Stroke = stroke_slider.GetBrush();
+          figure.Stroke = stroke_picker.GetBrush();
           figure.InvalidateVisual();
         };
 
       if (figure.DoFill)
       {
         AddSeparator();
-        CircleColorPicker fill_slider = AddColorPicker("Fill");
-        fill_slider.SetBrush(figure.Fill);
-        fill_slider.GUIColorUpdated += () =>
+        CircleColorPicker fill_picker = AddColorPicker("Fill");
+        fill_picker.SetBrush(figure.Fill);
+        fill_picker.GUIColorUpdated += () =>
         {
-          figure.Fill = fill_slider.GetBrush();
+          figure.Fill = fill_picker.GetBrush();
           figure.InvalidateVisual();
         };
       }
@@ -531,8 +530,7 @@ namespace ChartSellaVik.GUI
 
       }
 
-      Thickness Tk = this.Margin;
-      if (Tk.Left < 0)
+      if (this.Margin.Left < 0)
       {
         this.Margin = new Thickness(
           this.SurroundingBorder.BorderThickness.Left,
