@@ -563,7 +563,7 @@ namespace ChartSellaVik.GUI
             {
                 // show context menu the first time it goes in (need to only be loaded once)
                 bool first = true;
-                ((element as FrameworkElement)).Loaded += delegate(object a, RoutedEventArgs b)
+                (element as FrameworkElement).Loaded += delegate(object a, RoutedEventArgs b)
                 {
                     if (first)
                     {
@@ -704,7 +704,7 @@ namespace ChartSellaVik.GUI
         {
             if (Asset.OHLC.Count == 0)
                 return;
-            DateTime last = Asset.OHLC.Time((int)Asset.OHLC.Count - 1);
+            DateTime last = Asset.OHLC.Time(Asset.OHLC.Count - 1);
             DateTime first = Asset.OHLC.Time(0);
             switch (ti)
             {
@@ -754,7 +754,7 @@ namespace ChartSellaVik.GUI
 
         //This function creates the link in the indicator menu, it binds the link to the 
         //function the the ability to add the corresponding indicator.
-        private void LoadMenu3(string header, Func<Indicator> creation, MenuItem menu, bool ShowContext)
+        private void LoadMenuItem(string header, Func<Indicator> creation, MenuItem menu, bool ShowContext)
         {
             MenuItem mi = new MenuItem() { Header = header, Foreground = Brushes.Black };
             mi.Click += delegate(object sender, RoutedEventArgs e) {
@@ -776,46 +776,46 @@ namespace ChartSellaVik.GUI
         private void LoadMenus()
         {
             //Moving Averages
-            LoadMenu3("EMA - Exponential Moving Average", () => new Indicator(new EMA()), MovingAveragesMenu, true);
-            LoadMenu3("WMA - Weighted Moving Average", () => new Indicator(new WMA()), MovingAveragesMenu, true);
-            LoadMenu3("SMA - Simple Moving Average", () => new Indicator(new SMA()), MovingAveragesMenu, true);
-            LoadMenu3("VWATP - Volume Weighted Average Typical Price", () => new Indicator(new VWATP()), MovingAveragesMenu, true);
+            LoadMenuItem("EMA - Exponential Moving Average", () => new Indicator(new EMA()), MovingAveragesMenu, true);
+            LoadMenuItem("WMA - Weighted Moving Average", () => new Indicator(new WMA()), MovingAveragesMenu, true);
+            LoadMenuItem("SMA - Simple Moving Average", () => new Indicator(new SMA()), MovingAveragesMenu, true);
+            LoadMenuItem("VWATP - Volume Weighted Average Typical Price", () => new Indicator(new VWATP()), MovingAveragesMenu, true);
 
             //Bands
-            LoadMenu3("Bollinger Bands", () => new Indicator(new BollingerBands()), BandsMenu, true);
-            LoadMenu3("Average True Range Bands", () => new Indicator(new ATRBands()), BandsMenu, true);
-            LoadMenu3("Price Channel", () => new Indicator(new PriceChannel()), BandsMenu, true);
-            LoadMenu3("Keltner Channel", () => new Indicator(new KeltnerChannels()), BandsMenu, true);
-            LoadMenu3("SMA Envelope", () => new Indicator(new SMAEnvelope()), BandsMenu, true);
+            LoadMenuItem("Bollinger Bands", () => new Indicator(new BollingerBands()), BandsMenu, true);
+            LoadMenuItem("Average True Range Bands", () => new Indicator(new ATRBands()), BandsMenu, true);
+            LoadMenuItem("Price Channel", () => new Indicator(new PriceChannel()), BandsMenu, true);
+            LoadMenuItem("Keltner Channel", () => new Indicator(new KeltnerChannels()), BandsMenu, true);
+            LoadMenuItem("SMA Envelope", () => new Indicator(new SMAEnvelope()), BandsMenu, true);
 
             //Volatility
-            LoadMenu3("Standard Deviation", () => new Indicator(new Stdev()), VolatilityMenu, true);
-            LoadMenu3("Average True Range", () => new Indicator(new ATR()), VolatilityMenu, true);
+            LoadMenuItem("Standard Deviation", () => new Indicator(new Stdev()), VolatilityMenu, true);
+            LoadMenuItem("Average True Range", () => new Indicator(new ATR()), VolatilityMenu, true);
 
             //Momentum
-            LoadMenu3("TRIX", () => new Indicator(new TRIX()), MomentumMenu, true);
-            LoadMenu3("Full Stochastic", () => new Indicator(new FullStochastic()), MomentumMenu, true);
-            LoadMenu3("Momentum", () => new Indicator(new Momentum()), MomentumMenu, true);
-            LoadMenu3("Relative Strength Index", () => new Indicator(new RSI()), MomentumMenu, true);
-            LoadMenu3("Rate of Change", () => new Indicator(new ROC()), MomentumMenu, true);
-            LoadMenu3("Disparity Index", () => new Indicator(new DisparityIndex()), MomentumMenu, true);
-            LoadMenu3("Bolinger Band %B", () => new Indicator(new BollingerBandPercentB()), MomentumMenu, true);
+            LoadMenuItem("TRIX", () => new Indicator(new TRIX()), MomentumMenu, true);
+            LoadMenuItem("Full Stochastic", () => new Indicator(new FullStochastic()), MomentumMenu, true);
+            LoadMenuItem("Momentum", () => new Indicator(new Momentum()), MomentumMenu, true);
+            LoadMenuItem("Relative Strength Index", () => new Indicator(new RSI()), MomentumMenu, true);
+            LoadMenuItem("Rate of Change", () => new Indicator(new ROC()), MomentumMenu, true);
+            LoadMenuItem("Disparity Index", () => new Indicator(new DisparityIndex()), MomentumMenu, true);
+            LoadMenuItem("Bolinger Band %B", () => new Indicator(new BollingerBandPercentB()), MomentumMenu, true);
 
             //Trend
-            LoadMenu3("Heikin-Ashi", () => new Indicator(new HeikinAshi()), TrendMenu, false);
-            LoadMenu3("Swings (Automatic)", () => new Indicator(new AutoSwing()), TrendMenu, false);
-            LoadMenu3("Swings", () => new Indicator(new Swings()), TrendMenu, true);
-            LoadMenu3("Average Directional Index", () => new Indicator(new ADX()), TrendMenu, true);
-            LoadMenu3("Moving Average Convergence-Divergence", () => new Indicator(new MACD()), TrendMenu, true);
-            LoadMenu3("Parabolic SAR", () => new Indicator(new PSAR()), TrendMenu, true);
-            LoadMenu3("Swings (Fractal)", () => new Indicator(new FractalSwings()), TrendMenu, true);
-            LoadMenu3("Aroon", () => new Indicator(new Aroon()), TrendMenu, true);
+            LoadMenuItem("Heikin-Ashi", () => new Indicator(new HeikinAshi()), TrendMenu, false);
+            LoadMenuItem("Swings (Automatic)", () => new Indicator(new AutoSwing()), TrendMenu, false);
+            LoadMenuItem("Swings", () => new Indicator(new Swings()), TrendMenu, true);
+            LoadMenuItem("Average Directional Index", () => new Indicator(new ADX()), TrendMenu, true);
+            LoadMenuItem("Moving Average Convergence-Divergence", () => new Indicator(new MACD()), TrendMenu, true);
+            LoadMenuItem("Parabolic SAR", () => new Indicator(new PSAR()), TrendMenu, true);
+            LoadMenuItem("Swings (Fractal)", () => new Indicator(new FractalSwings()), TrendMenu, true);
+            LoadMenuItem("Aroon", () => new Indicator(new Aroon()), TrendMenu, true);
 
             //Volume
-            LoadMenu3("Force Index", () => new Indicator(new Force()), VolumeMenu, true);
-            LoadMenu3("On Balance Volume", () => new Indicator(new OBV()), VolumeMenu, true);
-            LoadMenu3("Volume", () => new Indicator(new Volume()), VolumeMenu, false);
-            LoadMenu3("Accumulation Distribution Line", () => new Indicator(new ADL()), VolumeMenu, false);
+            LoadMenuItem("Force Index", () => new Indicator(new Force()), VolumeMenu, true);
+            LoadMenuItem("On Balance Volume", () => new Indicator(new OBV()), VolumeMenu, true);
+            LoadMenuItem("Volume", () => new Indicator(new Volume()), VolumeMenu, false);
+            LoadMenuItem("Accumulation Distribution Line", () => new Indicator(new ADL()), VolumeMenu, false);
         }
 
         #region ChartFigures
