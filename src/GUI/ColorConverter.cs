@@ -8,9 +8,9 @@ namespace ChartSellaVik.GUI
 	[ValueConversion(typeof(double), typeof(System.Windows.Media.Brush))]
 	public class ColorConverter : IValueConverter
 	{
-		public object Convert(object values, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
+		public object Convert(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
-			double v = (double)values;
+			double v = (double)value;
 
 			if (v >= 0)
 				return Brushes.LimeGreen;

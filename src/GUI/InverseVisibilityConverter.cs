@@ -8,9 +8,9 @@ namespace ChartSellaVik.GUI
     [ValueConversion(typeof(bool), typeof(Visibility))]
     internal class InverseVisibilityConverter : IValueConverter
     {
-        public object Convert(object values, Type targetType, object parameter, CultureInfo culture)
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            bool isVisible = (bool)values;
+            bool isVisible = (bool)value;
             if (!isVisible)
             {
                 return Visibility.Visible;

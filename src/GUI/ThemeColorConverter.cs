@@ -18,13 +18,13 @@ namespace ChartSellaVik.GUI
             this.green = green;
         }
 
-        public object Convert(object values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            double value = (double)values;
+            double change = (double)value;
 
-            if (value >= 0)
+            if (change >= 0)
                 return green;
-            else if (value < 0)
+            else if (change < 0)
                 return red;
             else
                 return Brushes.White;

@@ -11,10 +11,10 @@ namespace ChartSellaVik.GUI
     [ValueConversion(typeof(double), typeof(bool))]
     class VisibilityConverter
     {
-        public object Convert(object values, Type targetType, object parameter, CultureInfo culture)
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var value = (bool)values;
-            if (value)
+            var isVisible = (bool)value;
+            if (isVisible)
             {
                 return Visibility.Visible;
             }
