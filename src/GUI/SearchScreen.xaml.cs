@@ -36,7 +36,6 @@ namespace ChartSellaVik.GUI
                 return;
             }
 
-            string text = this.InputBox.Text;
             this.Search.StartSearch(this.InputBox.Text);
         }
 
