@@ -26,7 +26,7 @@ namespace ChartSellaVik.GUI
             };
 
             HideAll();
-            Panel1.Visibility = System.Windows.Visibility.Visible;
+            AvailablePanel.Visibility = System.Windows.Visibility.Visible;
         }
 
         #endregion // Initialization
@@ -35,10 +35,10 @@ namespace ChartSellaVik.GUI
 
         private void HideAll()
         {
-            Panel1.Visibility = System.Windows.Visibility.Collapsed;
-            Panel2.Visibility = System.Windows.Visibility.Collapsed;
-            Panel3.Visibility = System.Windows.Visibility.Collapsed;
-            Panel4.Visibility = System.Windows.Visibility.Collapsed;
+            AvailablePanel.Visibility = System.Windows.Visibility.Collapsed;
+            ProgressPanel.Visibility = System.Windows.Visibility.Collapsed;
+            CompletedPanel.Visibility = System.Windows.Visibility.Collapsed;
+            ErrorPanel.Visibility = System.Windows.Visibility.Collapsed;
         }
 
         private void ProgressChanged(DeploymentProgressChangedEventArgs e)
@@ -46,7 +46,7 @@ namespace ChartSellaVik.GUI
             ThreadManager.Dispatch(this, delegate
             {
                 HideAll();
-                Panel2.Visibility = System.Windows.Visibility.Visible;
+                ProgressPanel.Visibility = System.Windows.Visibility.Visible;
                 ProgressBar1.Value = e.ProgressPercentage;
                 ProgressLabel.Content = e.ProgressPercentage.ToString() + "%";
             });
@@ -57,7 +57,7 @@ namespace ChartSellaVik.GUI
             ThreadManager.Dispatch(this, delegate
             {
                 HideAll();
-                Panel3.Visibility = System.Windows.Visibility.Visible;
+                CompletedPanel.Visibility = System.Windows.Visibility.Visible;
             });
         }
 
@@ -66,7 +66,7 @@ namespace ChartSellaVik.GUI
             ThreadManager.Dispatch(this, delegate
             {
                 HideAll();
-                Panel4.Visibility = System.Windows.Visibility.Visible;
+                ErrorPanel.Visibility = System.Windows.Visibility.Visible;
             });
         }
 
@@ -78,7 +78,7 @@ namespace ChartSellaVik.GUI
         {
             Helper.Updater.UpdateAsync();
             HideAll();
-            Panel2.Visibility = System.Windows.Visibility.Visible;
+            ProgressPanel.Visibility = System.Windows.Visibility.Visible;
             ProgressBar1.Value = 0;
         }
 
