@@ -44,7 +44,7 @@ namespace ChartSellaVik.GUI
             this.InitializeComponent();
             this.QuickStats.Content = "";
             this.SplashScreen = ss;
-            this.ChartSellaVikBin1.SearchBox.OnSearchComplete += new SearchScreen.SearchCompleteHandler(this.SearchComplete);
+            this.AssetBin.SearchBox.OnSearchComplete += new SearchScreen.SearchCompleteHandler(this.SearchComplete);
             base.Title = Program.DisplayName;
         }
 
@@ -68,10 +68,10 @@ namespace ChartSellaVik.GUI
 
         private void ChangeTheme()
         {
-            string uriString = "GlassTheme";
+            string themeName = "GlassTheme";
             if (this.IsDarkTheme)
             {
-                uriString = "PlainTheme";
+                themeName = "PlainTheme";
                 this.ThemeButton.Content = "Dark Theme";
                 this.IsDarkTheme = false;
             }
@@ -80,7 +80,7 @@ namespace ChartSellaVik.GUI
                 this.ThemeButton.Content = "Plain Theme";
                 this.IsDarkTheme = true;
             }
-            ResourceDictionary dictionary = (ResourceDictionary)Application.LoadComponent(new Uri(@"GUI\Themes\" + uriString + ".xaml", UriKind.Relative));
+            ResourceDictionary dictionary = (ResourceDictionary)Application.LoadComponent(new Uri(@"GUI\Themes\" + themeName + ".xaml", UriKind.Relative));
             if (base.Resources.MergedDictionaries.Count > 1)
             {
                 ResourceDictionary item = base.Resources.MergedDictionaries[0];
@@ -179,8 +179,8 @@ namespace ChartSellaVik.GUI
                 Asset asset = Program.AssetFromCSV(file);
                 Program.AssetList.Add(asset);
                 AssetPreviewBox box = new AssetPreviewBox(asset, this);
-                this.ChartSellaVikBin1.Bin.Children.Add(box);
-                this.ChartSellaVikBin1.scrollViewer.ScrollToBottom();
+                this.AssetBin.Bin.Children.Add(box);
+                this.AssetBin.scrollViewer.ScrollToBottom();
                 box.SetState(AssetPreviewBox.States.Active);
                 this.AssetProfile.SetAsset(asset);
                 return true;
@@ -265,17 +265,17 @@ namespace ChartSellaVik.GUI
 
         public void RemoveAsset(AssetPreviewBox apb)
         {
-            this.ChartSellaVikBin1.Remove(apb);
+            this.AssetBin.Remove(apb);
             Program.AssetList.Remove(apb.asset);
             if (this.AssetProfile.Asset == apb.asset)
             {
-                if (this.ChartSellaVikBin1.Bin.Children.Count == 0)
+                if (this.AssetBin.Bin.Children.Count == 0)
                 {
                     this.AssetProfile.SetState(AssetProfile.States.Empty);
                 }
                 else
                 {
-                    this.AssetProfile.SetAsset((this.ChartSellaVikBin1.Bin.Children[0] as AssetPreviewBox).asset);
+                    this.AssetProfile.SetAsset((this.AssetBin.Bin.Children[0] as AssetPreviewBox).asset);
                 }
             }
             this.StartScreen();
@@ -283,10 +283,10 @@ namespace ChartSellaVik.GUI
 
         private void SearchComplete(object sender, Asset asset)
         {
-            Asset asset2 = Program.AlreadyGot(asset);
-            if (asset2 != null)
+            Asset existing = Program.AlreadyGot(asset);
+            if (existing != null)
             {
-                this.AssetProfile.SetAsset(asset2);
+                this.AssetProfile.SetAsset(existing);
                 this.StartScreen();
             }
             else
@@ -294,8 +294,8 @@ namespace ChartSellaVik.GUI
                 PriceStorage.UpdateQuote(asset);
                 Program.AssetList.Add(asset);
                 AssetPreviewBox box = new AssetPreviewBox(asset, this);
-                this.ChartSellaVikBin1.Add(box);
-                this.ChartSellaVikBin1.scrollViewer.ScrollToBottom();
+                this.AssetBin.Add(box);
+                this.AssetBin.scrollViewer.ScrollToBottom();
                 
                 ThreadManager.RunThread(() => {
                     Thread.CurrentThread.Name = "MainWindow.SearchComplete Loading asset data";
@@ -314,7 +314,7 @@ namespace ChartSellaVik.GUI
                         ThreadManager.Dispatch(this, () =>
                         {
                             RemoveAsset(box);
-                            AssetPreviewBox toremove = ChartSellaVikBin1.Find(asset.Symbol);
+                            AssetPreviewBox toremove = AssetBin.Find(asset.Symbol);
                             if (toremove != null)
                             {
                                 RemoveAsset(toremove);
@@ -359,17 +359,15 @@ namespace ChartSellaVik.GUI
         {
             if (Program.AssetList.Count == 0)
             {
-                ThreadManager.NoParam method = delegate {
+                ThreadManager.Dispatch(this, delegate {
                     this.GetStarted.Visibility = Visibility.Visible;
-                };
-                ThreadManager.Dispatch(this, method);
+                });
             }
             else
             {
-                ThreadManager.NoParam param2 = delegate {
+                ThreadManager.Dispatch(this, delegate {
                     this.GetStarted.Visibility = Visibility.Hidden;
-                };
-                ThreadManager.Dispatch(this, param2);
+                });
             }
         }
         private void ShowStartScreenMessageAdmin()
@@ -476,7 +474,7 @@ namespace ChartSellaVik.GUI
             foreach (Asset asset in Program.AssetList)
             {
                 AssetPreviewBox box = new AssetPreviewBox(asset, this);
-                this.ChartSellaVikBin1.Add(box);
+                this.AssetBin.Add(box);
             }
             if ((this.AssetProfile.Asset == null) && (Program.AssetList.Count != 0))
             {
